@@ -93,7 +93,7 @@ namespace Boulder
             backgroundSourceRectShop=Textures.Sheet2.SourceRectangle("shopButtonsShop");
             backgroundSourceRectBag=Textures.Sheet2.SourceRectangle("shopButtonsBag");
             NotInTrial=Textures.Sheet.SourceRectangle("NotInTrial");
-            backgroundBox=new UIBoxBoulder(UIBoxBoulder.ID.Opaque1, MinSize, pos);
+            backgroundBox=new UIBoxBoulder(UIBoxBoulder.ID.Opaque1, MinSize, pos, UIBoxBoulder.CenterMode.Center);
             boxesNonItems=new List<UIBoxBoulder>();
             boxesInBothBagAndShop=new List<UIBoxBoulder>();
             Point GapsizeAroundButton=new Point(GapBetweenBoxes, 50);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic; 
 using BoulderDataTypes; 
 using Maximinus; 
+using MaximinusDataTypes; 
 using Microsoft.Xna.Framework; 
 #if WINDOWS || XBOX 
 using Microsoft.Xna.Framework.Input; 
@@ -129,7 +130,7 @@ namespace Boulder
 					{
 						for (int j = 91; (j < 96); j += 1)
 						{
-							Level.Instance.GetCell(i, j).BaseType = BaseType.Empty;
+							Level.Instance.GetCell(i, j).BaseType = BaseType.None;
 						}
 					}
 				

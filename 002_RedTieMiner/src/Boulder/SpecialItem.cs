@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Maximinus;
+using BoulderDataTypes;
 
 namespace Boulder
 {
@@ -97,7 +98,7 @@ namespace Boulder
 
 			phoneAnim.PlayAnimation(new Animation2D(MaximinusGame.ContentManager.Load<MaximinusDataTypes.TextureLayered>(Statics.Paths.Sprites + "phone").Layers, 0.0664f, true)); 
 
-			PhoneAnim = new SpecialItem(ID.Phone, phoneAnim, new Vector2(36.5f, 18.5f) * Level.TileSide, false, true);
+			PhoneAnim = new SpecialItem(ID.Phone, phoneAnim, new Vector2(36.5f, 18.5f) * DataTypes.CellSize, false, true);
 
 			rectBulle = Textures.Sheet.SourceRectangle("bulle");
 		}
@@ -287,17 +288,17 @@ namespace Boulder
 				
 				Vector2 direction = Vector2.UnitX * (float)Math.Pow(Transition.Transition, 2);
 
-				subItems[0].offset = direction * -(Level.TileSide * 0.4f);
-				subItems[1].offset = direction * -(Level.TileSide * 0.8f);
+				subItems[0].offset = direction * -(DataTypes.CellSize * 0.4f);
+				subItems[1].offset = direction * -(DataTypes.CellSize * 0.8f);
 
-				subItems[2].offset = direction * (Level.TileSide * 0.4f);
-				subItems[3].offset = direction * (Level.TileSide * 0.8f);
+				subItems[2].offset = direction * (DataTypes.CellSize * 0.4f);
+				subItems[3].offset = direction * (DataTypes.CellSize * 0.8f);
 
 				if(oldTransitionState != Transition.Shown)
 					AudioBoulder.PlaySFX(AudioBoulder.SFXID.DoorChange);
 
 				//Collide with character
-				Vector2 diff = Statics.mainChar.Position - (WorldPosCenter + (Vector2.UnitY * Level.TileSide * 0.4f));
+				Vector2 diff = Statics.mainChar.Position - (WorldPosCenter + (Vector2.UnitY * DataTypes.CellSize * 0.4f));
 				bool condition2 = Statics.mainChar.Alive && Math.Abs(diff.X) < 10 && Math.Abs(diff.Y) < 30;
 
 				if(condition1 == false)
@@ -334,7 +335,7 @@ namespace Boulder
 			Vector2 v;
 			if(!Level.IsIntro)
 			{
-				v = CameraBoulder.Instance.LevelPosToWorldPos(Level.Instance.StartCell.RealPosInLevel) + Vector2.One * Level.TileSide * (Utils.PointToVec2(StartShopPos.OffsetDoor) + new Vector2(-0.5f, -0.5f)) - (Vector2.UnitX * (Level.TileSide * 0.1f)) - (Vector2.UnitY * (Level.TileSide * 0.15f));
+				v = CameraBoulder.Instance.LevelPosToWorldPos(Level.Instance.StartCell.RealPosInLevel) + Vector2.One * DataTypes.CellSize * (Utils.PointToVec2(StartShopPos.OffsetDoor) + new Vector2(-0.5f, -0.5f)) - (Vector2.UnitX * (DataTypes.CellSize * 0.1f)) - (Vector2.UnitY * (DataTypes.CellSize * 0.15f));
 
 				DoorStartOutline.Position = v;
 				DoorStartAnim.Position = v;
@@ -345,10 +346,10 @@ namespace Boulder
 			v = CameraBoulder.Instance.LevelPosToWorldPos(Level.Instance.EndCell.RealPosInLevel);
 
 			//Sac loot
-			ExitAnim.Position = v - new Vector2(exitAnim.Animation.Layers[0].Tex.Width / 2, exitAnim.Animation.Layers[0].Tex.Height / 2) - (Vector2.UnitY * Level.TileSide * ((5f)/2f)) ;
+			ExitAnim.Position = v - new Vector2(exitAnim.Animation.Layers[0].Tex.Width / 2, exitAnim.Animation.Layers[0].Tex.Height / 2) - (Vector2.UnitY * DataTypes.CellSize * ((5f)/2f)) ;
 
 			//Porte
-			Vector2 pos = v + (Vector2.UnitY * Level.TileSide * 0.375f) + (Vector2.UnitX * -43f);
+			Vector2 pos = v + (Vector2.UnitY * DataTypes.CellSize * 0.375f) + (Vector2.UnitX * -43f);
 			DoorExitOutline.Position = pos;
 			DoorExitAnim.Position = pos;
 

@@ -22,6 +22,7 @@ namespace Boulder
 
 		public static readonly int[] Sides = new int[] {1, -1};
 		public static readonly bool[] Bools = new bool[] { true, false };
+		public enum ID { TOOL_DOUBLE_DODGE, TOOL_SPRING, TOOL_COAL_TO_DIAMONDS }
 
 		public const float Gravity = 0.3f;
 		public const float RunSpeed = 4.5f;

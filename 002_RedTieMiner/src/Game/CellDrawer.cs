@@ -87,12 +87,12 @@ namespace Boulder
 
 			switch (cell.BaseType)
 			{
-				case BaseType.VOID:
+				case BaseType.None:
 				{
 					Draw_Liquids(cell);
 					return;
 				}
-				case BaseType.ELEVATOR:
+				case BaseType.Elevator:
 				{
 					Draw_Liquids(cell);
 					break;
@@ -107,39 +107,39 @@ namespace Boulder
 		{
 			switch (cell.BaseType)
 			{
-				case BaseType.SOFT:
+				case BaseType.Soil:
 				{
 					return Soft;
 				}
-				case BaseType.HARD:
+				case BaseType.Unbreakable:
 				{
 					return Hard;
 				}
-				case BaseType.GOLD:
+				case BaseType.Gold:
 				{
 					return Gold;
 				}
-				case BaseType.DIAM1:
+				case BaseType.Diam1:
 				{
 					return Diam1;
 				}
-				case BaseType.DIAM2:
+				case BaseType.Diam2:
 				{
 					return Diam2;
 				}
-				case BaseType.DIAM3:
+				case BaseType.Diam3:
 				{
 					return Diam3;
 				}
-				case BaseType.DIAM4:
+				case BaseType.Diam4:
 				{
 					return Diam4;
 				}
-				case BaseType.COAL:
+				case BaseType.Coal:
 				{
 					return Coal;
 				}
-				case BaseType.ELEVATOR:
+				case BaseType.Elevator:
 				{
 					if ((cell.ElevatorCellNext != null) && (cell.ElevatorCellPrevious != null))
 					{
@@ -212,7 +212,7 @@ namespace Boulder
 			Vector2 secondOffset = Vector2.Zero;
 			SpriteEffects effects = SpriteEffects.None;
 
-			if(cell.BaseType == BaseType.ELEVATOR)
+			if(cell.BaseType == BaseType.Elevator)
 			{
 				Cell theOtherElevatorCell = cell.ElevatorCellNext!=null?cell.ElevatorCellNext:cell.ElevatorCellPrevious;//null if its the last
 

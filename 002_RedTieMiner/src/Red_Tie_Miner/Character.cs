@@ -330,10 +330,10 @@ namespace Boulder
 				Cell targetCell = Level.Instance.GetCell(cornerLevel);
 					
 				if(quickTest_CenterPos_NoDynItems
-				   ? targetCell.BaseType != BoulderDataTypes.BaseType.Empty
+				   ? targetCell.BaseType != BoulderDataTypes.BaseType.None
 				   : ! targetCell.CanReceiveNewSolid)
 				{
-					if(targetCell.BaseType != BaseType.Exit) 
+					if(targetCell.BaseType != BaseType.Elevator) 
 						return true;
 				}
 			}
@@ -357,7 +357,7 @@ namespace Boulder
 					case LiquidType.Water:
 						++nbLiquids;
 						break;
-					case LiquidType.Boiling:
+					case LiquidType.Acid:
 					case LiquidType.Lava:
 						
 						if(this.Alive)
@@ -397,7 +397,7 @@ namespace Boulder
 			else
 				this.swimTransition.Shown = false;
 			
-			AudioBoulder.SFXloopStatuses[(int)AudioBoulder.SFXLoopID.OxygenWarning] = (this.Alive && this.Swimming && this.oxygenRemaining < 0.5f);
+			AudioBoulder.SFXloopStatuses[(int)AudioBoulder.SFXLOOPID.Warning] = (this.Alive && this.Swimming && this.oxygenRemaining < 0.5f);
 		}
 		
 		void SwimStateChanged()
@@ -501,7 +501,7 @@ namespace Boulder
 			if(Level.IsIntro && this == Statics.mainChar /* Update only once */ && Intro.fallFinished && Swimming)
 				return;
 			
-			if(Shop.Instance.Shown && Shop.Instance.CurrentMode == Shop.ShopMode.View && velocity != Vector2.Zero)
+			if(Shop.Instance.Shown && Shop.Instance.CurrentMode == Shop.Mode.Shop && velocity != Vector2.Zero)
 				this.velocity = Vector2.Zero;
 			
 			if
@@ -777,12 +777,12 @@ namespace Boulder
 			if(
 				IsIntroMiner
 				&& this.hasFeetOnTheGround && this.veloSens
-				&& Level.Instance.GetCell(new Point(posInLevel.X+1, posInLevel.Y)).BaseType == BaseType.Empty
+				&& Level.Instance.GetCell(new Point(posInLevel.X+1, posInLevel.Y)).BaseType == BaseType.None
 			   )
 			{
 				this.veloSens = false;
 				BaseType SECOND_LINE    = Level.Instance.GetCell(new Point(posInLevel.X+1, posInLevel.Y)).BaseType;
-				if(SECOND_LINE == BaseType.Empty || SECOND_LINE == BaseType.Liquid)
+				if(SECOND_LINE == BaseType.None || SECOND_LINE == BaseType.Unbreakable)
 				{
 					this.introMinerMineDown = true;
 				}
@@ -865,7 +865,7 @@ namespace Boulder
 			
 			if(CellSelected != CameraBoulder.TileInvalid && !cellSelected.IsMinable)
 			{
-				if(wantedDir_ACTIVATE_Animation && (cellSelected.SolidIndex != -1 || cellSelected.BaseType == BaseType.Liquid))
+				if(wantedDir_ACTIVATE_Animation && (cellSelected.SolidIndex != -1 || cellSelected.BaseType == BaseType.Unbreakable))
 				{
 					if(CameraBoulder.Instance.FrustrumRectangle.Contains(Maximinus.Utils.Vec2ToPoint(Position)))
 						AudioBoulder.PlaySFX(AudioBoulder.SFXNoDoubleID.MiningUnbreakable);

@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework;
 
 namespace Boulder
 {
-    public class Boulder : DynamicItem
+    public class Rock : DynamicItem
     {
         private static bool init = false;
         private int frameIndex;
@@ -17,7 +17,7 @@ namespace Boulder
                 SrcRects[i] = Textures.Sheet.SourceRectangle("rock" + (i + 1).ToString("00"));
         }
 
-        public Boulder(Cell MyParentCell, Point posInLevel)
+        public Rock(Cell MyParentCell, Point posInLevel)
             : base(MyParentCell, TexLiquid, posInLevel, SolidType.Boulder, new Color(50, 50, 50))
         {
             if (!init) Init();

@@ -68,8 +68,8 @@ namespace Boulder
             switch (newSolidType)
             {
                 case SolidType.Boulder:
-                    return new Boulder(MyParentCell, posInLevel).ID;
-                case SolidType.Empty:
+                    return new Rock(MyParentCell, posInLevel).ID;
+                case SolidType.None:
                 default:
                     return -1;
             }
@@ -95,8 +95,8 @@ namespace Boulder
                             out_Liquids[i, j] = new Liquid(MyParentCell, posInLevel, subIndex, LiquidType.Lava).ID;
                             nbLiquids++;
                             break;
-                        case LiquidType.Slime:
-                            out_Liquids[i, j] = new Liquid(MyParentCell, posInLevel, subIndex, LiquidType.Slime).ID;
+                        case LiquidType.Acid:
+                            out_Liquids[i, j] = new Liquid(MyParentCell, posInLevel, subIndex, LiquidType.Acid).ID;
                             nbLiquids++;
                             break;
                         case LiquidType.None:
@@ -116,7 +116,7 @@ namespace Boulder
         }
 
         public DynamicItem(Cell MyParentCell, Rectangle tex, Point posInLevel, LiquidType liquidType, Point subIndex, Color color)
-            : this(MyParentCell, tex, posInLevel, false, SolidType.Empty, liquidType, subIndex, color, Color.Transparent)
+            : this(MyParentCell, tex, posInLevel, false, SolidType.None, liquidType, subIndex, color, Color.Transparent)
         {
         }
 
@@ -193,7 +193,7 @@ namespace Boulder
                 if (IsSolidRatherThanLiquid)
                 {
                     var YMinusOneCellBaseType = Level.Instance.GetCell(PosInLevel.X, PosInLevel.Y + 1).BaseType;
-                    if (YMinusOneCellBaseType == BaseType.Full || YMinusOneCellBaseType == BaseType.Door)
+                    if (YMinusOneCellBaseType == BaseType.Soil || YMinusOneCellBaseType == BaseType.Unbreakable)
                     {
                         slideSens = (Direction)(-1);
                         return false;
@@ -262,7 +262,7 @@ namespace Boulder
             // Lava interaction
             if (!IsSolidRatherThanLiquid && liquidType == LiquidType.Lava && TouchingAnyWaterCell)
             {
-                MyParentCell.BaseType = BaseType.BrokenArea;
+                MyParentCell.BaseType = BaseType.Coal;
                 MyParentCell.Scale = 0;
                 return;
             }

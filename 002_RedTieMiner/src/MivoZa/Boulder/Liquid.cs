@@ -12,7 +12,7 @@ namespace Boulder
             {
                 case LiquidType.Water: return new Color(12, 85, 255);
                 case LiquidType.Lava: return new Color(255, 0, 0);
-                case LiquidType.Slime: return new Color(100, 255, 100);
+                case LiquidType.Acid: return new Color(100, 255, 100);
             }
 
             return Color.Transparent;

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Maximinus;
 using BoulderDataTypes;
 
@@ -122,16 +123,15 @@ namespace Boulder
 			particles = new PixelCustomParticlesSystem2D(7.0f, ValueGold);
 			ParticleSystem2D.SetOffsetPositions(MaximinusGame.Draw2D.ScreenSize, Vector2.Zero);
 
-			Values[(int)BaseType.EMPTY] = 0;
-			Values[(int)BaseType.AIR] = 0;
-			Values[(int)BaseType.DIRT] = 0;
-			Values[(int)BaseType.GOLD] = ValueGold;
-			Values[(int)BaseType.COAL] = ValueCoal;
-			Values[(int)BaseType.DIAM_1] = ValueDiam1;
-			Values[(int)BaseType.DIAM_2] = ValueDiam2;
-			Values[(int)BaseType.DIAM_3] = ValueDiam3;
-			Values[(int)BaseType.DIAM_4] = ValueDiam4;
-			Values[(int)BaseType.BEDROCK] = 0;
+			Values[(int)BaseType.None] = 0;
+			Values[(int)BaseType.Soil] = 0;
+			Values[(int)BaseType.Gold] = ValueGold;
+			Values[(int)BaseType.Coal] = ValueCoal;
+			Values[(int)BaseType.Diam1] = ValueDiam1;
+			Values[(int)BaseType.Diam2] = ValueDiam2;
+			Values[(int)BaseType.Diam3] = ValueDiam3;
+			Values[(int)BaseType.Diam4] = ValueDiam4;
+			Values[(int)BaseType.Unbreakable] = 0;
 
 			for (int i = 0; i < Values.Length; i++)
 			{

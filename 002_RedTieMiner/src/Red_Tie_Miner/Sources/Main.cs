@@ -8,8 +8,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 
 using System.Threading;
 
@@ -163,7 +161,7 @@ namespace Boulder
 			// after the last R2T used should be clear needed, but we want to see the results here 
 			// so keep the clear
 			Draw2D.Device.Clear(Color.Black);
-			Draw2D.SpriteBatch.Begin(SpriteSortMode.FrontToBack, BlendState.NonPremultiplied, SamplerState.PointClamp, null, null);
+			Draw2D.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, SamplerState.PointClamp, null, null);
 
 			Draw2D.SpriteBatch.Draw(renderLevelAndItems, Draw2D.ScreenSize / 2.0f, null, Color.White,
 				WorldRotator.LaunchRatio == 1.0 ? 0.0f : MathHelper.PiOver2 * (1f - (float)WorldRotator.LaunchRatio) * WorldRotator.SensRotationInverse,

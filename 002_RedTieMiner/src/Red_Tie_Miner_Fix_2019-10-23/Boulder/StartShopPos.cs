@@ -65,7 +65,7 @@ namespace Boulder
             Point p = new Point(levelX - Cell.RealPosInLevel.X + Size.X / 2, levelY - Cell.RealPosInLevel.Y + Size.Y / 2);
             if (p.X >= 0 && p.Y >= 0 && p.X < Size.X && p.Y < Size.Y)
             {
-                startCell = new Cell(levelX, levelY, new BoulderDataTypes.CellInfo(Data[p.X, p.Y]?BoulderDataTypes.BaseType.StartPos:BoulderDataTypes.BaseType.Empty, BoulderDataTypes.SolidType.None, BoulderDataTypes.LiquidType.None));
+                startCell = new Cell(levelX, levelY, new BoulderDataTypes.CellInfo(Data[p.X, p.Y]?BoulderDataTypes.BaseType.Unbreakable:BoulderDataTypes.BaseType.None, BoulderDataTypes.SolidType.None, BoulderDataTypes.LiquidType.None));
                 return true;
             }
             return false;
@@ -75,28 +75,28 @@ namespace Boulder
             if (Level.IsIntro)
             {
                 EndPos.InsertPosIntoLevel(isAfterLevelLoad);
-                Level.Instance.GetCell(16, 25).BaseType = BoulderDataTypes.BaseType.EditorOnly;
+                Level.Instance.GetCell(16, 25).BaseType = BoulderDataTypes.BaseType.Elevator;
                 Level.Instance.GetCell(16, 25).ElevatorCellNext = Level.Instance.GetCell(16, 26);
                 for (int y = 26; y <= 94; y++)
                 {
                     Cell c = Level.Instance.GetCell(16, y);
-                    c.BaseType = BoulderDataTypes.BaseType.EditorOnly;
+                    c.BaseType = BoulderDataTypes.BaseType.Elevator;
                     c.ElevatorCellPrevious = Level.Instance.GetCell(16, y - 1);
                     c.ElevatorCellNext = Level.Instance.GetCell(16, y + 1);
                 }
-                Level.Instance.GetCell(16, 95).BaseType = BoulderDataTypes.BaseType.EditorOnly;
+                Level.Instance.GetCell(16, 95).BaseType = BoulderDataTypes.BaseType.Elevator;
                 Level.Instance.GetCell(16, 95).ElevatorCellPrevious = Level.Instance.GetCell(16, 94);
 
-                Level.Instance.GetCell(32, 98).BaseType = BoulderDataTypes.BaseType.EditorOnly;
+                Level.Instance.GetCell(32, 98).BaseType = BoulderDataTypes.BaseType.Elevator;
                 Level.Instance.GetCell(32, 98).ElevatorCellNext = Level.Instance.GetCell(33, 98);
                 for (int x = 33; x < 99 + Intro.OffsetFinalPlatformX; x++)
                 {
                     Cell c = Level.Instance.GetCell(x, 98);
-                    c.BaseType = BoulderDataTypes.BaseType.EditorOnly;
+                    c.BaseType = BoulderDataTypes.BaseType.Elevator;
                     c.ElevatorCellPrevious = Level.Instance.GetCell(x - 1, 98);
                     c.ElevatorCellNext = Level.Instance.GetCell(x + 1, 98);
                 }
-                Level.Instance.GetCell(99 + Intro.OffsetFinalPlatformX, 98).BaseType = BoulderDataTypes.BaseType.EditorOnly;
+                Level.Instance.GetCell(99 + Intro.OffsetFinalPlatformX, 98).BaseType = BoulderDataTypes.BaseType.Elevator;
                 Level.Instance.GetCell(99 + Intro.OffsetFinalPlatformX, 98).ElevatorCellPrevious = Level.Instance.GetCell(99 + Intro.OffsetFinalPlatformX - 1, 98);
 
                 foreach(Character c in Intro.IntroMiners){

@@ -26,7 +26,7 @@ namespace Boulder
 		private static LevelData levelData = null; //levelData for current level (in Cell, Instance is used to get the original Cell of that level AND of the reset level)
 		public const int NbLevels = 5;
 
-		public static readonly Cell OutOfBorderCell = new Cell(-1, -1, new CellInfo(BaseType.Plain, SolidType.None, LiquidType.None));
+		public static readonly Cell OutOfBorderCell = new Cell(-1, -1, new CellInfo(BaseType.Unbreakable, SolidType.None, LiquidType.None));
 
 		private static CellInfo[,] resetInfo; //levelData converted. Saved when entering the level for quick reset.
 
@@ -359,13 +359,13 @@ namespace Boulder
 
 			Vector2 pos;
 			if (sens) //rotate RIGHT. Means, grav WAS left, which means level REAL size
-				pos = new Vector2(Level.Instance.DataSizeWithGravity.X * Cell.Size - Statics.mainChar.Position.Y, Statics.mainChar.Position.X + 0 * Cell.Size);
+				pos = new Vector2(Level.Instance.DataSizeWithGravity.X * DataTypes.CellSize - Statics.mainChar.Position.Y, Statics.mainChar.Position.X + 0 * DataTypes.CellSize);
 			else//rotate LEFT. Means, grav WAS right, which means level REAL size REVERSED
-				pos = new Vector2(Statics.mainChar.Position.Y, Level.Instance.DataSizeWithGravity.Y * Cell.Size - Statics.mainChar.Position.X + 0 * Cell.Size);
+				pos = new Vector2(Statics.mainChar.Position.Y, Level.Instance.DataSizeWithGravity.Y * DataTypes.CellSize - Statics.mainChar.Position.X + 0 * DataTypes.CellSize);
 
 
 
-			Statics.mainChar.PositionChangeTeleport = Vector2.One * Cell.Size / 2 + CameraBoulder.Instance.LevelPosToWorldPos(CameraBoulder.Instance.WorldPosToLevelPos(pos));
+			Statics.mainChar.PositionChangeTeleport = Vector2.One * DataTypes.CellSize / 2 + CameraBoulder.Instance.LevelPosToWorldPos(CameraBoulder.Instance.WorldPosToLevelPos(pos));
 
 			StartShopPos.InsertStartAndEndPosIntoLevel(false);
 
@@ -394,7 +394,7 @@ namespace Boulder
 
 			CellMineLogic.Instance.NewCellMined(pos, giveCash, addParticles); //actually puts a cell 'being mined' PROCESS (which brings the particule)
 			if (!IsIntro)
-				GetCell(pos).BaseType = BaseType.Air; //actually destroy the block
+				GetCell(pos).BaseType = BaseType.None; //actually destroy the block
 		}
 		#endregion
 
@@ -529,7 +529,7 @@ namespace Boulder
 					var curCell = GetCell(x, y);
 					BaseType baseType = curCell.BaseType;
 					bool drawOutline = true;
-					if (baseType == BaseType.Air || baseType == BaseType.Wall)
+					if (baseType == BaseType.None || baseType == BaseType.Elevator)
 					{
 						CellDrawer.Draw_Solids(curCell);
 						drawOutline = false;
@@ -570,8 +570,8 @@ namespace Boulder
 
 			switch (baseType)
 			{
-				case BaseType.Air:
-				case BaseType.Wall:
+				case BaseType.None:
+				case BaseType.Elevator:
 					return;
 			}
 
@@ -581,7 +581,7 @@ namespace Boulder
 
 			switch (baseType)
 			{
-				case BaseType.Plain:
+				case BaseType.Unbreakable:
 					color = Color.LightGray;
 					break;
 				default:
@@ -643,14 +643,14 @@ namespace Boulder
 		{
 			switch (current)
 			{
-				case BaseType.Plain:
-					return neighbor != BaseType.Plain;
+				case BaseType.Unbreakable:
+					return neighbor != BaseType.Unbreakable;
 
-				case BaseType.Air: //because we took it out so it could handle the weirdo case when camera is out of level!
+				case BaseType.None: //because we took it out so it could handle the weirdo case when camera is out of level!
 					return false;
 
 				default:
-					return neighbor != current && neighbor != BaseType.Plain;
+					return neighbor != current && neighbor != BaseType.Unbreakable;
 			}
 		}
 
@@ -688,7 +688,7 @@ namespace Boulder
 
 			float distFromPlayer = Vector2.Distance(Statics.mainChar.Position, explosionPosition);
 
-			float ratio = distFromPlayer / ((ExplosionRadiusInCells - 0.1f) * Cell.Size);
+			float ratio = distFromPlayer / ((ExplosionRadiusInCells - 0.1f) * DataTypes.CellSize);
 			float blowBackPower = 1;
 			if (ratio > 1) //border of explosion are more and more 
 			{

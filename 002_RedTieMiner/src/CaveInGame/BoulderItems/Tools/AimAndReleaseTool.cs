@@ -59,7 +59,7 @@ namespace Boulder {
             switch(status)
             {
                 case Status.None:
-                    if (pressOrRelease == Utils.Input.PressOrRelease.Press && rateOfFire.CanShoot())
+                    if (pressOrRelease == Utils.Input.PressOrRelease.Press && rateOfFire.CanShoot(true))
                     {
                         status = Status.Aiming;
                         OnLaunch();

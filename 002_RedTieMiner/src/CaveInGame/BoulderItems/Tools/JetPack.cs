@@ -17,13 +17,13 @@ namespace Boulder {
         {
             if (!Statics.mainChar.Alive)
             {
-                AudioBoulder.SFXloopStatuses[(int)(AudioBoulder.SFXID.JetPackThrust)] = false;
+                AudioBoulder.SFXloopStatuses[(int)(AudioBoulder.SFXLOOPID.JetPackThrust)] = false;
                 return;
             }
 
             base.ActualDraw(noOffsetPos, veloSens, mainState, cheatOffset);
 
-            if (Statics.mainChar.WantedActivateBis && rateOfFire.CanShoot())
+            if (Statics.mainChar.WantedActivateBis && rateOfFire.CanShoot(true))
             {
                 rateOfFire.Shoot();
 
@@ -31,10 +31,10 @@ namespace Boulder {
                                   CameraBoulder.Instance.WorldToScreenPos(Statics.mainChar.Position + Statics.mainChar.CheatOffsetPosition) + Vector2.UnitY * 16 + Vector2.UnitX * 16 * (Statics.mainChar.VeloSens ? -1 : 1),
                                   1, (float)Math.PI * 5 / 4, SpriteEffects.None, 0, Color.White);
 
-                AudioBoulder.SFXloopStatuses[(int)(AudioBoulder.SFXID.JetPackThrust)] = true;
+                AudioBoulder.SFXloopStatuses[(int)(AudioBoulder.SFXLOOPID.JetPackThrust)] = true;
             }
             else
-                AudioBoulder.SFXloopStatuses[(int)(AudioBoulder.SFXID.JetPackThrust)] = false;           
+                AudioBoulder.SFXloopStatuses[(int)(AudioBoulder.SFXLOOPID.JetPackThrust)] = false;           
         }
 
 

@@ -43,7 +43,7 @@ namespace Boulder {
             base.OnProjectileLaunch();
             projectileWorldPos = Statics.mainChar.Position + Statics.mainChar.CheatOffsetPosition + offset + MyMath.VectorNormFromAngleRad(directionRadians) * iconRect.Width * 0.75f;
             fireAnimPlayer.ReplayAnimation(fireAnim);
-            PersistentEntities.ProjectileRPG.Start();
+            PersistentEntities.ProjectileRPG.Start(projectileWorldPos);
             LastFirePos = Statics.mainChar.Position + Statics.mainChar.CheatOffsetPosition + offset;
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Boulder;
-using BoulderText;
 
 using Maximinus;
 
@@ -138,7 +137,7 @@ namespace Boulder
 			}
 			if (!drawAboveChar)
 			{
-				AudioBoulder.SFXloopStatuses[(int)AudioBoulder.SFXloopID.TNT] = TNT.Alive;
+				AudioBoulder.SFXloopStatuses[(int)AudioBoulder.SFXLOOPID.Fuse] = TNT.Alive;
 		
 				foreach (Item item in SingleItemsBelowChar)
 				{
@@ -151,7 +150,7 @@ namespace Boulder
 								if (ElevatorBuilderCell != null)
 								{
 									if (Statics.mainChar.Alive &&
-										ElevatorBuilderCell.BaseType != BoulderDataTypes.BaseType.EndCellExit &&
+										ElevatorBuilderCell.BaseType != BoulderDataTypes.BaseType.Unbreakable &&
 										PersistentEntities.NoElevatorCloseTo(ElevatorBuilderCell) &&
 										ElevatorBuilderCell.SolidIndex == -1)
 									{
@@ -201,7 +200,7 @@ namespace Boulder
 								Cell cell = Level.Instance.GetCell(Statics.mainChar.PosLevel.X + x, Statics.mainChar.PosLevel.Y + y);
 								if (cell.BaseType == BoulderDataTypes.BaseType.Elevator)
 								{
-									float distToChar = Vector2.Distance(Statics.mainChar.Position, CameraBoulder.Instance.LevelPosToWorldPos(cell.RealPosInLevel) + Vector2.One * Level.CellSize / 2);
+									float distToChar = Vector2.Distance(Statics.mainChar.Position, CameraBoulder.Instance.LevelPosToWorldPos(cell.RealPosInLevel) + Vector2.One * BoulderDataTypes.DataTypes.CellSize / 2);
 									if (closestDist == -1 || distToChar < closestDist)
 									{
 										closestFromMain = cell;
@@ -273,7 +272,7 @@ namespace Boulder
 
 							if (toUse != null)
 							{
-								Vector2 Pos = CameraBoulder.Instance.LevelPosToWorldPos(toUse.RealPosInLevel) + Vector2.One * Level.CellSize / 2;
+								Vector2 Pos = CameraBoulder.Instance.LevelPosToWorldPos(toUse.RealPosInLevel) + Vector2.One * BoulderDataTypes.DataTypes.CellSize / 2;
 								ElevatorCabin.Start(Pos);
 							}
 						}
@@ -341,7 +340,7 @@ namespace Boulder
 										if (!ElevatorHasCatchedCharacter)
 										{
 											if (MaximinusGame.CurrentFrame - DroppedFromElevatorAt > 30 &&
-												distVector.Length() < Level.CellSize / 4 * 1.5f)
+												distVector.Length() < BoulderDataTypes.DataTypes.CellSize / 4 * 1.5f)
 											{
 												AudioBoulder.PlaySFX(AudioBoulder.SFXID.Menu);
 												ElevatorHasCatchedCharacter = true;

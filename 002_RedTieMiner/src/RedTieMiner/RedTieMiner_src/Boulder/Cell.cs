@@ -67,7 +67,7 @@ namespace Boulder
 		{
 			get
 			{
-				return BaseType != BaseType.Empty && BaseType != BaseType.Unbreakable && BaseType!=BaseType.Elevator;
+				return BaseType != BaseType.None && BaseType != BaseType.Unbreakable && BaseType!=BaseType.Elevator;
 			}
 		}
 
@@ -75,13 +75,13 @@ namespace Boulder
 		{
 			get
 			{
-				return BaseType == BaseType.Empty && SolidIndex == -1;
+				return BaseType == BaseType.None && SolidIndex == -1;
 			}
 		}
 
 		public bool CanReceiveNewLiquid(int subX, int subY)
 		{
-			return BaseType == BaseType.Empty && LiquidIndexes[subX, subY] == -1;
+			return BaseType == BaseType.None && LiquidIndexes[subX, subY] == -1;
 		}
 
 		public Point RealPosInLevel
@@ -168,9 +168,9 @@ namespace Boulder
 				Discovered = Maximinus.Utils.clampRatio(Discovered);
 			}
 
-			if (BaseType != BaseType.Empty)
+			if (BaseType != BaseType.None)
 			{
-				if (BaseType == BaseType.Full || BaseType == BaseType.Coal)
+				if (BaseType == BaseType.Soil || BaseType == BaseType.Coal || BaseType == BaseType.Unbreakable)
 				{
 					if (SolidIndex != -1)
 						SolidIndex = -1;
@@ -227,7 +227,7 @@ namespace Boulder
 					ElevatorCellPrevious.ElevatorCellNext = null;
 			}
 
-			BaseType = cellInfo == null ? BaseType.Empty : cellInfo.BaseType;
+			BaseType = cellInfo == null ? BaseType.None : cellInfo.BaseType;
 			SolidIndex = -1;
 			for (int i = 0; i < 2; ++i)
 				for (int j = 0; j < 2; ++j)

@@ -141,7 +141,7 @@ namespace Boulder
 							colors[index] = Maximinus.Utils.LerpColor(ColUndiscovered, colors[index], cell.Discovered);
 						}
 						int shadowIndex = index + textureTrans.Width * MapSize.Y;
-						colors[shadowIndex] = ((cell.Discovered == 0) || (cell.BaseType == BaseType.Empty) || (cell.BaseType == BaseType.Unbreakable) || (cell.BaseType == BaseType.Full) || (cell.BaseType == BaseType.Elevator)) ? Color.Transparent : Color.White * cell.Discovered;
+						colors[shadowIndex] = ((cell.Discovered == 0) || (cell.BaseType == BaseType.None) || (cell.BaseType == BaseType.Unbreakable) || (cell.BaseType == BaseType.Soil) || (cell.BaseType == BaseType.Elevator)) ? Color.Transparent : Color.White * cell.Discovered;
 					}
 				}
 
@@ -180,8 +180,8 @@ namespace Boulder
 		{
 			switch (baseType)
 			{
-				case BaseType.Empty: return Color.Transparent;
-				case BaseType.Full: return Maximinus.Utils.ColorVariationOf(ColorCode.Soil, ColorVariation);
+				case BaseType.None: return Color.Transparent;
+				case BaseType.Soil: return Maximinus.Utils.ColorVariationOf(ColorCode.Soil, ColorVariation);
 				case BaseType.Unbreakable: return Maximinus.Utils.ColorVariationOf(ColUnbreakable, ColorVariation / 2);
 				case BaseType.Gold: return Maximinus.Utils.ColorVariationOf(ColorCode.Gold, ColorVariation * 1.5f);
 				case BaseType.Diam1: return Maximinus.Utils.ColorVariationOf(ColorCode.Diam1, ColorVariation);
@@ -189,7 +189,7 @@ namespace Boulder
 				case BaseType.Diam3: return Maximinus.Utils.ColorVariationOf(ColorCode.Diam3, ColorVariation);
 				case BaseType.Diam4: return Maximinus.Utils.ColorVariationOf(ColorCode.Diam4, ColorVariation);
 				case BaseType.Coal: return Maximinus.Utils.ColorVariationOf(ColorCode.Coal, ColorVariation);
-				default: return BaseColor(BaseType.Empty);
+				default: return BaseColor(BaseType.None);
 			}
 		}
 

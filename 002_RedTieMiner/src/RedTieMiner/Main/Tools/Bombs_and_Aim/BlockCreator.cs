@@ -127,7 +127,7 @@ namespace Boulder
 
 		private bool CanCreate(Cell c)
 		{
-			return (c.BaseType == BaseType.Normal && c.SolidIndex == -1 && Vector2.Distance(SpecialItem.DoorShopPos, CameraBoulder.Instance.LevelPosToWorldPos(c.RealPosInLevel) + Vector2.One * Level.CellSize / 2f) > 80f);
+			return (c.BaseType == BaseType.None && c.SolidIndex == -1 && Vector2.Distance(SpecialItem.DoorShopPos, CameraBoulder.Instance.LevelPosToWorldPos(c.RealPosInLevel) + Vector2.One * DataTypes.CellSize / 2f) > 80f);
 		}
 	}
 }

@@ -34,7 +34,7 @@ namespace Boulder
 		public Elevator(string description, int price, float reloadTime, float ratioNeededByShot)
 			: base(ID.Elevator, Rectangle.Empty, Rectangle.Empty, 0f, false, description, price, reloadTime, ratioNeededByShot, false)
 		{
-			indicatorCellsCount = new Point((int)(MaximinusGame.Draw2D.ScreenSize.X / 2 / Level.CellSize), (int)(MaximinusGame.Draw2D.ScreenSize.Y / 2 / Level.CellSize));
+			indicatorCellsCount = new Point((int)(MaximinusGame.Draw2D.ScreenSize.X / 2 / BoulderDataTypes.DataTypes.CellSize), (int)(MaximinusGame.Draw2D.ScreenSize.Y / 2 / BoulderDataTypes.DataTypes.CellSize));
 			SelectedCell = null;
 		}
 
@@ -104,7 +104,7 @@ namespace Boulder
 				for (int i = 0; i < (direction == Direction.Left || direction == Direction.Right ? indicatorCellsCount.X : indicatorCellsCount.Y) - 1; i++)
 				{
 					Maximinus.MaximinusGame.Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, RealPosTmp, Level.whiteMarker, Color.White * Transition.Transition * 0.6f);
-					RealPosTmp += Level.CellSize * Directions[(int)direction];
+					RealPosTmp += BoulderDataTypes.DataTypes.CellSize * Directions[(int)direction];
 				}
 			}
 		}

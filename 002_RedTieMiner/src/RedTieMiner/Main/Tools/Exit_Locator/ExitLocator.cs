@@ -4,7 +4,6 @@ using Boulder;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using BoulderText;
 using MaximinusDataTypes;
 
 namespace Boulder

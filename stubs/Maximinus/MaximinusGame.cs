@@ -34,6 +34,8 @@ namespace Maximinus
 			graphics.PreferredBackBufferWidth = width;
 			graphics.PreferredBackBufferHeight = (int)Math.Round(width / aspect);
 			Window.Title = title;
+			// one update a drawn frame: the game moves things in its Draw too
+			MaxElapsedTime = TargetElapsedTime;
 		}
 
 		protected override void Initialize()

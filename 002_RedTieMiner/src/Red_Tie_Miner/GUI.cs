@@ -457,7 +457,7 @@ namespace Boulder
 
                 double angle = MyMath.AngleRadFromVectorNorm(Vector2.Normalize(pos));
                 angle += Math.PI / 8;
-                angle -= pi_over_4 * 2;
+                angle += pi_over_4 * 2;
                 angle = Utils.AngleRadInTwoPiRange(angle);
                 angle /= pi_over_4;
 

@@ -72,8 +72,9 @@ namespace Maximinus
 						swallowed.Remove(button);
 					}
 				}
-				else if (down && pressed.Add(button))
+				else if (down)
 				{
+					pressed.Add(button);
 					buttonAction(gameTime, button, Utils.Input.PressOrRelease.Press);
 				}
 				else if (!down && pressed.Remove(button))

@@ -116,6 +116,70 @@ namespace RedTieMiner.Tests
 			Frames(3);
 		}
 
+		public static void Start()
+		{
+			if (!Statics.input.PadIndexFound)
+			{
+				Until(() => MaximinusGame.SplashScreenFinished(Main.splashStareTime, Main.splashTransitionTime), 600);
+				Press(Keys.A);
+			}
+		}
+
+		/// <summary>Releases all keys and closes every menu, the shop, the map and the tool bag.</summary>
+		public static void CloseAll()
+		{
+			Keyboard.Clear();
+			Frame();
+			foreach (Menus menu in new[] { Menus.Pause, Menus.ConfirmQuit, Menus.ConfirmRestartLevel, Menus.EndLevel, Menus.EndLastLevel, Menus.ChooseLevel, Menus.Credits })
+			{
+				menu.Transition.Shown = false;
+			}
+			Shop.Instance.Shown = false;
+			Map.Instance.Shown = false;
+			GUI.ToolList.Instance.Shown = false;
+			Menus.deferredMainMenu = Menus.deferredRestartLevel = false;
+		}
+
+		/// <summary>Loads level n (-2: the intro) as the level choice does and waits until it is played.</summary>
+		public static void ToLevel(int n)
+		{
+			Start();
+			CloseAll();
+			Level before = Level.Instance;
+			Menus.DeferredLoadAndStartLevel(n, Menus.MainMenu);
+			Until(() => Level.Instance != before && Level.Instance.Loaded && Statics.UpdateGameplay && Statics.mainChar.HasFeetOnTheGround, 1200);
+		}
+
+		/// <summary>Goes on in level n if it is played, else loads it.</summary>
+		public static void InLevel(int n)
+		{
+			Start();
+			CloseAll();
+			if (Level.Instance == null || !Level.Instance.Loaded || Level.Instance.LevelNumber != n)
+			{
+				ToLevel(n);
+			}
+			Until(() => Statics.UpdateGameplay, 100);
+		}
+
+		/// <summary>Leaves the level as the pause menu's MAIN MENU does and waits for the main menu.</summary>
+		public static void ToMainMenu()
+		{
+			Start();
+			CloseAll();
+			if (Level.Instance != null)
+			{
+				Main.fadeToBlackChange.Shown = true;
+				Menus.deferredMainMenu = true;
+			}
+			Until(() => Level.Instance == null && Menus.MainMenu.Transition.Transition == 1, 600);
+		}
+
+		public static object Field(object o, string name)
+		{
+			return o.GetType().GetField(name, Hidden | BindingFlags.Public).GetValue(o);
+		}
+
 		public static void HoldFor(Keys key, int frames)
 		{
 			Hold(key);

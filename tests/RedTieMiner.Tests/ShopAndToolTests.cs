@@ -100,7 +100,7 @@ namespace RedTieMiner.Tests
 		}
 
 		[Fact]
-		public void ToolsBlastBuildThrustRefuseToTurnTheWorldNearTheStartAndLocateTheExit()
+		public void ToolsBlastBuildThrustRefuseToTurnTheWorldNearTheStartLocateTheExitAndLift()
 		{
 			Play.ToLevel(0);
 			Use(Tool.ID.WorldRotator, 5);
@@ -138,11 +138,25 @@ namespace RedTieMiner.Tests
 			Assert.True(Tool.Current.Transition.Shown);
 			Assert.False(Statics.UpdateGameplay);
 			Assert.Equal((int)Utils.PointDistance(Statics.mainChar.PosLevel, Level.Instance.EndCell.RealPosInLevel), (int)Play.Field(Tool.Current, "Distance"));
+			Play.Frames(40);
 			Play.HoldFor(Keys.B, 5);
+
+			Play.Until(() => Statics.UpdateGameplay && Statics.mainChar.HasFeetOnTheGround, 100);
+			p = Statics.mainChar.PosLevel;
+			for (int dy = -5; dy < 0; dy++)
+			{
+				At(p, 0, dy).BaseType = BaseType.None;
+			}
+			Use(Tool.ID.Elevator, 5);
+			Play.Until(() => At(p, 0, -4).BaseType == BaseType.Elevator, 150);
+			Assert.Equal(BaseType.Elevator, At(p, 0, -1).BaseType);
+			Play.HoldFor(Keys.A, 10);
+			Play.Until(() => (bool)Entity("ElevatorHasCatchedCharacter"), 60);
+			Assert.True(Statics.mainChar.HasFeetOnTheGround);
 		}
 
 		[Fact]
-		public void FullVersionToolsPullAndBlast()
+		public void FullVersionToolsPullBlastSlowTheFallAndTurnTheWorld()
 		{
 			try
 			{
@@ -179,6 +193,33 @@ namespace RedTieMiner.Tests
 				Play.Until(() => !(bool)Play.Field(Entity("TNT"), "Alive"), 300);
 				Assert.Equal(BaseType.None, At(p, 2, 0).BaseType);
 				Assert.False(Statics.mainChar.Alive);
+
+				Play.Frames(125);
+				Play.Press(Keys.A);
+				Play.Until(() => Statics.mainChar.Alive && Statics.mainChar.HasFeetOnTheGround, 200);
+				p = Statics.mainChar.PosLevel;
+				for (int dx = -1; dx <= 1; dx++)
+				{
+					for (int dy = 1; dy <= 5; dy++)
+					{
+						At(p, dx, dy).BaseType = BaseType.None;
+					}
+					At(p, dx, 6).BaseType = BaseType.Soil;
+				}
+				Tool.ChangeTool(Tool.ID.Parachute);
+				Play.Until(() => Statics.mainChar.VelocityY > 1, 30);
+				Play.HoldFor(Keys.B, 2);
+				Play.Frames(30);
+				Assert.False(Statics.mainChar.HasFeetOnTheGround);
+				Assert.True(Statics.mainChar.VelocityY < 3);
+				Play.Until(() => (bool)Play.Field(Entity("Parachute"), "Alive"), 200);
+				Assert.True(Statics.mainChar.HasFeetOnTheGround);
+				Assert.False((bool)Play.Field(Tool.Current, "IsCurrentlyLaunched"));
+
+				Tool.ChangeTool(Tool.ID.WorldRotator);
+				Play.HoldFor(Keys.B, 5);
+				Play.Frames(2);
+				Assert.NotEqual(Level.DynamicGravity.Down, Level.Instance.DynamicGrav);
 			}
 			finally
 			{

@@ -220,6 +220,7 @@ namespace RedTieMiner.Tests
 				Play.HoldFor(Keys.B, 5);
 				Play.Frames(2);
 				Assert.NotEqual(Level.DynamicGravity.Down, Level.Instance.DynamicGrav);
+				Play.Until(() => Statics.UpdateGameplay, 100);
 			}
 			finally
 			{

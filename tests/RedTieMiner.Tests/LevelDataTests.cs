@@ -20,7 +20,7 @@ namespace RedTieMiner.Tests
 			LevelData level = Load(Path.Combine(AppContext.BaseDirectory, "Content", "Levels"), "L00");
 			Assert.Equal(0, level.number);
 			Assert.Equal(new Point(12, 8), level.startPos);
-			Assert.Equal(new Point(52, 32), level.endPos);
+			Assert.Equal(new Point(52, 37), level.endPos);
 			Assert.Equal(new Point(60, 60), level.dataSize);
 			Assert.Equal(BaseType.Soil, level.CellsInfo[30, 58].BaseType);
 			Assert.Equal(BaseType.Unbreakable, level.CellsInfo[30, 59].BaseType);

@@ -114,11 +114,13 @@ namespace RedTieMiner.Tests
 		{
 			Progression.NumberOfUnlockedLevels = 0;
 			Play.ToLevel(3);
+			Statics.mainChar.Money = 5400;
 			Statics.mainChar.PositionChangeTeleport = SpecialItem.DoorEndPos + Vector2.UnitY * 16;
 			Play.Until(() => Menus.EndLevel.Transition.Shown, 30);
 			Assert.Equal(4, Progression.NumberOfUnlockedLevels);
 			Play.Press(Keys.A);
 			Play.Until(() => Level.Instance.Loaded && Level.Instance.LevelNumber == 4 && Statics.UpdateGameplay, 900);
+			Assert.Equal(5400, Statics.mainChar.Money);
 			Statics.mainChar.PositionChangeTeleport = SpecialItem.DoorEndPos + Vector2.UnitY * 16;
 			Play.Until(() => Menus.EndLastLevel.Transition.Shown, 30);
 			Assert.Equal(5, Progression.NumberOfUnlockedLevels);

@@ -20,11 +20,21 @@ namespace RedTieMiner.Tests
 		{
 			Play.ToLevel(-2);
 			Assert.True(Level.IsIntro);
+			Character miner = Intro.IntroMiners[0];
+			miner.PositionChangeTeleport = new Vector2(20, 20);
+			Play.Until(() => !miner.Alive, 10);
+			int deaths = Level.Instance.DeathCount;
+			Play.Frames(5);
+			Assert.Equal(deaths, Level.Instance.DeathCount);
 			Play.Until(() => Intro.PhoneRinging, 300);
 			float x = Statics.mainChar.Position.X;
 			Play.Until(() => Intro.phoneAnswered, 600);
 			Assert.True(Statics.mainChar.Position.X < x);
 			Play.Until(() => Intro.PhoneDialogChange.Transition > 0, 100);
+			Statics.mainChar.KillBloodExplosion();
+			miner = Intro.IntroMiners[1];
+			miner.PositionChangeTeleport = new Vector2(20, 20);
+			Play.Until(() => !miner.Alive, 10);
 			Play.Press(Keys.B);
 			Play.Until(() => !Level.IsIntro && Level.Instance.Loaded, 900);
 			Assert.Equal(0, Level.Instance.LevelNumber);

@@ -31,6 +31,10 @@ namespace RedTieMiner.Tests
 				Play.Frames(5);
 				Assert.False(File.Exists(SaveFile));
 				Trial.IsTrial = false;
+				Directory.CreateDirectory(SaveFile);
+				Progression.Save(4);
+				System.Threading.Thread.Sleep(1000);
+				Directory.Delete(SaveFile);
 				Progression.NumberOfUnlockedLevels = 0;
 				Play.ToLevel(2);
 				Statics.mainChar.PositionChangeTeleport = SpecialItem.DoorEndPos + Vector2.UnitY * 16;

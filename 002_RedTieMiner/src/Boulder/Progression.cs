@@ -57,13 +57,15 @@ namespace Boulder
 				data[0] = (byte)NumberOfUnlockedLevels;
 
 				Storage.Save(data);
-
-				saving = false;
-
-				thread.Kill();
 			}
 			catch(Exception)
 			{
+			}
+			finally
+			{
+				saving = false;
+
+				thread.Kill();
 			}
 		}
 	}

@@ -447,7 +447,7 @@ namespace Boulder
 		public void KillBloodExplosion() { Kill(MainState.Fallen, bloodSplash); }
 		void Kill(MainState newMainState, Maximinus.Animation2D bloodAnim)
 		{
-			if(! Statics.mainChar.Alive)
+			if(! Alive)
 				return;
 			
 			switch(newMainState)
@@ -752,7 +752,7 @@ namespace Boulder
 				Check_Interaction_Liquids();
 				
 				// Only if is certain (hack)
-				if(Statics.mainChar.Alive && Test_NewPosition_CollisionAgainst_LevelGeometry(Vector2.Zero, true))
+				if(Alive && Test_NewPosition_CollisionAgainst_LevelGeometry(Vector2.Zero, true))
 					KillBloodExplosion();
 			}
 			

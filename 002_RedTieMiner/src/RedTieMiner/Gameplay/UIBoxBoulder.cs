@@ -57,11 +57,11 @@ namespace Boulder
             // Calling Update will set actualCenterPos
             this.sheet = Id == ID.Transparent1 ? Textures.Sheet.Texture : Textures.Sheet2.Texture;
             this.linesOfText = new List<LineOfText>();
+            this.centerMode = centerMode;
             Update(MaximinusGame.gameTime);
             this.texture = null;
             this.TextureListHorizontal = new List<Rectangle>();
             this.Offset = Vector2.Zero;
-            this.centerMode = centerMode;
         }
 
         private void UpdateRectangles()

@@ -256,7 +256,8 @@ namespace Boulder
 				PersistentEntities.ResetLevel();
 				LoadRatio += ratio;
 
-				Statics.mainChar.Money = Trial.IsTrial ? 5000 : 0;
+				if (!Menus.DontResetMoneyAndTools)
+					Statics.mainChar.Money = Trial.IsTrial ? 5000 : 0;
 
 				if (Menus.DontResetMoneyAndTools)
 					Menus.DontResetMoneyAndTools = false;

@@ -20,12 +20,12 @@ namespace Boulder
 
 			public override void Update(GameTime gameTime)
 			{
-				if ((((Level.Instance == null) || !Level.Instance.Loaded) || !Level.IsIntro))
+				if (Level.Instance == null || !Level.Instance.Loaded || !Level.IsIntro)
 				{
 					return;
 				}
 
-				if (((!Intro.wait1Finished && (gameTime.TotalGameTime.TotalSeconds - Intro.startTime) > 2)))
+				if (!Intro.wait1Finished && gameTime.TotalGameTime.TotalSeconds - Intro.startTime > 2)
 				{
 					Intro.wait1Finished = true;
 					AudioBoulder.PlaySFX(AudioBoulder.SFXID.Phone);
@@ -33,7 +33,7 @@ namespace Boulder
 			
 
 				// if phone ringing and char close -> phone answering
-				if ((Intro.PhoneRinging && (Vector2.Distance(Statics.mainChar.Position, SpecialItem.PhoneAnim.WorldPosCenter) < 60)))
+				if (Intro.PhoneRinging && Vector2.Distance(Statics.mainChar.Position, SpecialItem.PhoneAnim.WorldPosCenter) < 60)
 				{
 					Intro.phoneAnswered = true;
 					Intro.PhoneDialogStatus = 0;
@@ -42,21 +42,21 @@ namespace Boulder
 				}
 			
 
-				if ((Intro.phoneAnswered && (Intro.PhoneDialogStatus < Intro.PhoneDialogCount)))
+				if (Intro.phoneAnswered && Intro.PhoneDialogStatus < Intro.PhoneDialogCount)
 				{
 					if (Intro.PhoneDialogChange.Shown)
 					{
-						if ((((Maximinus.MaximinusGame.gameTime.TotalGameTime.TotalSeconds - Intro.PhoneDialogStartTime) > 1.3)))
+						if (Maximinus.MaximinusGame.gameTime.TotalGameTime.TotalSeconds - Intro.PhoneDialogStartTime > 1.3)
 						{
 							Intro.PhoneDialogChange.Shown = false;
 						}
 					}
 				
 
-					if ((!(Intro.PhoneDialogChange.Shown) && (Intro.PhoneDialogChange.Transition == 0)))
+					if (!Intro.PhoneDialogChange.Shown && Intro.PhoneDialogChange.Transition == 0)
 					{
 						Intro.PhoneDialogStatus += 1;
-						if ((Intro.PhoneDialogStatus < Intro.PhoneDialogCount))
+						if (Intro.PhoneDialogStatus < Intro.PhoneDialogCount)
 						{
 							Intro.PhoneDialogChange.Shown = true;
 							Intro.PhoneDialogStartTime = Maximinus.MaximinusGame.gameTime.TotalGameTime.TotalSeconds;
@@ -70,65 +70,65 @@ namespace Boulder
 				}
 			
 
-				if ((((Intro.phoneDialogFinished && !(Intro.elevator1Reached)) && (Vector2.Distance(Statics.mainChar.Position, (new Vector2(17.5f, 25.5f) * 40)) < 80))))
+				if (Intro.phoneDialogFinished && !Intro.elevator1Reached && Vector2.Distance(Statics.mainChar.Position, new Vector2(17.5f, 25.5f) * DataTypes.CellSize) < 80)
 				{
 					Intro.elevator1Reached = true;
 				}
 			
 
-				if ((Intro.elevator1Reached && !(Intro.cabin1CloseEnough)))
+				if (Intro.elevator1Reached && !Intro.cabin1CloseEnough)
 				{
-					Intro.cabin1CloseEnough = ((PersistentEntities.ElevatorCabin.Alive && (Vector2.Distance(Statics.mainChar.Position, PersistentEntities.ElevatorCabin.Position) < (40 * 2.5f))));
+					Intro.cabin1CloseEnough = PersistentEntities.ElevatorCabin.Alive && Vector2.Distance(Statics.mainChar.Position, PersistentEntities.ElevatorCabin.Position) < DataTypes.CellSize * 2.5f;
 				}
 			
 
-				if ((Intro.cabin1CloseEnough && !(Intro.cabin1HoppedInto)))
+				if (Intro.cabin1CloseEnough && !Intro.cabin1HoppedInto)
 				{
 					Intro.cabin1HoppedInto = PersistentEntities.ElevatorHasCatchedCharacter;
 				}
 			
 
-				if ((Intro.cabin1HoppedInto && !(Intro.cabin1Finished)))
+				if (Intro.cabin1HoppedInto && !Intro.cabin1Finished)
 				{
-					Intro.cabin1Finished = (Statics.mainChar.Position.Y > 3784);
+					Intro.cabin1Finished = Statics.mainChar.Position.Y > 3784;
 				}
 			
 
-				if ((Intro.cabin1Finished && !(Intro.cabin1HoppedOutOf)))
+				if (Intro.cabin1Finished && !Intro.cabin1HoppedOutOf)
 				{
-					Intro.cabin1HoppedOutOf = !(PersistentEntities.ElevatorHasCatchedCharacter);
+					Intro.cabin1HoppedOutOf = !PersistentEntities.ElevatorHasCatchedCharacter;
 				}
 			
 
-				if ((Intro.cabin1HoppedOutOf && !(Intro.cabin2Finished)))
+				if (Intro.cabin1HoppedOutOf && !Intro.cabin2Finished)
 				{
-					Intro.waitForCabin2 = ((((Statics.mainChar.PosLevel.X > 30) && (Math.Abs((Statics.mainChar.Position.X - PersistentEntities.ElevatorCabin.Position.X)) > (40 * 2.5)))));
-					if ((Statics.mainChar.PosLevel.X >= (98 + Intro.OffsetFinalPlatformX)))
+					Intro.waitForCabin2 = Statics.mainChar.PosLevel.X > 30 && Math.Abs(Statics.mainChar.Position.X - PersistentEntities.ElevatorCabin.Position.X) > DataTypes.CellSize * 2.5;
+					if (Statics.mainChar.PosLevel.X >= 98 + Intro.OffsetFinalPlatformX)
 					{
 						Intro.cabin2Finished = true;
 					}
 				}
 			
 
-				if ((Intro.cabin2Finished && !(Intro.moveToPlatform1Finished)))
+				if (Intro.cabin2Finished && !Intro.moveToPlatform1Finished)
 				{
-					Intro.moveToPlatform1Finished = (Statics.mainChar.PosLevel.X > 99 + Intro.OffsetFinalPlatformX);
+					Intro.moveToPlatform1Finished = Statics.mainChar.PosLevel.X > 99 + Intro.OffsetFinalPlatformX;
 				}
 			
 
-				if ((((Intro.moveToPlatform1Finished && Statics.mainChar.HasFeetOnTheGround) && (Intro.waitAtPlatform1StartTime == -1))))
+				if (Intro.moveToPlatform1Finished && Statics.mainChar.HasFeetOnTheGround && Intro.waitAtPlatform1StartTime == -1)
 				{
 					Intro.waitAtPlatform1StartTime = Maximinus.MaximinusGame.gameTime.TotalGameTime.TotalSeconds;
 				}
 			
 
-				if ((((Intro.waitAtPlatform1StartTime != -1) && !(Intro.waitAtPlatform1Finished)) && (Timer.Ratio(Maximinus.MaximinusGame.gameTime, Intro.waitAtPlatform1StartTime, 2) >= 1)))
+				if (Intro.waitAtPlatform1StartTime != -1 && !Intro.waitAtPlatform1Finished && Timer.Ratio(Maximinus.MaximinusGame.gameTime, Intro.waitAtPlatform1StartTime, 2) >= 1)
 				{
 					Intro.waitAtPlatform1Finished = true;
 					AudioBoulder.PlaySFX(AudioBoulder.SFXID.TNTExplosion);
-					for (int i = 115; (i < 140); i += 1)
+					for (int i = 115; i < 140; i++)
 					{
-						for (int j = 91; (j < 96); j += 1)
+						for (int j = 91; j < 96; j++)
 						{
 							Level.Instance.GetCell(i, j).BaseType = BaseType.None;
 						}
@@ -139,23 +139,23 @@ namespace Boulder
 				}
 			
 
-				if ((Intro.waitAtPlatform1Finished && !(Intro.fallPart1Started)))
+				if (Intro.waitAtPlatform1Finished && !Intro.fallPart1Started)
 				{
 					// to show the falling, need to change feet off the ground
-					Statics.mainChar.PositionChangeTeleport = (Statics.mainChar.Position + (Vector2.UnitX * (0.21f) * -1));
-					Intro.fallPart1Started = !(Statics.mainChar.HasFeetOnTheGround);
+					Statics.mainChar.PositionChangeTeleport = Statics.mainChar.Position - Vector2.UnitX * 0.21f;
+					Intro.fallPart1Started = !Statics.mainChar.HasFeetOnTheGround;
 					if (Statics.UpdateGameplay)
 					{
-						Statics.mainChar.HelmetOffset += (Vector2.Normalize(new Vector2(-1, 0.2f)) * 8);
+						Statics.mainChar.HelmetOffset += Vector2.Normalize(new Vector2(-1, 0.2f)) * 8;
 					}
 				}
 			
 
-				if ((Intro.fallPart1Started && !(Intro.fallFinished)))
+				if (Intro.fallPart1Started && !Intro.fallFinished)
 				{
-					if ((Statics.mainChar.PosLevel.Y < 108))
+					if (Statics.mainChar.PosLevel.Y < 108)
 					{
-						Statics.mainChar.SetImpulse((Vector2.UnitX * (1.5f) * -1));
+						Statics.mainChar.SetImpulse(Vector2.UnitX * -1.5f);
 					}
 				
 
@@ -165,7 +165,7 @@ namespace Boulder
 					}
 				
 
-					Intro.fallFinished = (Statics.mainChar.PosLevel.Y >= 185);
+					Intro.fallFinished = Statics.mainChar.PosLevel.Y >= 185;
 					if (Intro.fallFinished)
 					{
 						Intro.pickaxeStartTime = gameTime.TotalGameTime.TotalSeconds;
@@ -173,7 +173,7 @@ namespace Boulder
 				}
 			
 
-				if ((Intro.AllFinished && (Maximinus.Timer.Ratio(gameTime, Intro.pickaxeStartTime, 5) >= 1)))
+				if (Intro.AllFinished && Maximinus.Timer.Ratio(gameTime, Intro.pickaxeStartTime, 5) >= 1)
 				{
 					Menus.DeferredLoadAndStartLevel(0, Menus.EndLevel);
 				}
@@ -238,7 +238,7 @@ namespace Boulder
 		
 
 			Intro.WarningAccidents = Textures.Sheet.SourceRectangle("WarningAccidents");
-			Intro.WarningWorldRectangle = new Rectangle(40 * 39, 40 * 93, Intro.WarningAccidents.Width, Intro.WarningAccidents.Height);
+			Intro.WarningWorldRectangle = new Rectangle(DataTypes.CellSize * 39, DataTypes.CellSize * 93, Intro.WarningAccidents.Width, Intro.WarningAccidents.Height);
 		}
 
 		public static void Reset()
@@ -272,7 +272,7 @@ namespace Boulder
 		{ 
  			get
  			{
-				return (((Intro.wait1Finished && !(Intro.phoneAnswered))));
+				return Intro.wait1Finished && !Intro.phoneAnswered;
 			}
 		}
 
@@ -312,9 +312,9 @@ namespace Boulder
 
 		public CameraBoulder() : base(true, false)
 		{
-			if ((Instance != null))
+			if (Instance != null)
 			{
-				throw(new Exception("only one instance supported"));
+				throw new Exception("only one instance supported");
 			}
 
 			Instance = this;
@@ -333,8 +333,8 @@ namespace Boulder
 			}
 
 
-			if (Level.IsIntro && this.focus.Y > 182.5f*40) {
-				target = new Vector2(this.focus.X, MathHelper.Lerp(this.focus.Y, 183*40, 0.5f));
+			if (Level.IsIntro && this.focus.Y > 182.5f * DataTypes.CellSize) {
+				target = new Vector2(this.focus.X, MathHelper.Lerp(this.focus.Y, 183 * DataTypes.CellSize, 0.5f));
 			}
 
 			if (SkipNextTransition)
@@ -346,11 +346,11 @@ namespace Boulder
 
 			this.focus = Utils.LerpVector2(this.focus, target, 0.1f);
 
-			int shakeFrameOffset = (MaximinusGame.CurrentFrame - PersistentEntities.TntExplosionFrame);
+			int shakeFrameOffset = MaximinusGame.CurrentFrame - PersistentEntities.TntExplosionFrame;
 			if (Level.IsIntro && Intro.waitAtPlatform1Finished && !Intro.fallPart1Started
-			|| ((shakeFrameOffset >= 0) && (shakeFrameOffset < 20)))
+			|| (shakeFrameOffset >= 0 && shakeFrameOffset < 20))
 			{
-				this.focus += (MyMath.VectorNormFromAngleRad((Utils.RandomRatio * (2*MathHelper.Pi))) * 3);
+				this.focus += MyMath.VectorNormFromAngleRad(Utils.RandomRatio * MathHelper.TwoPi) * 3;
 			}
 
 
@@ -384,13 +384,12 @@ namespace Boulder
 
 		public Vector2 WorldToScreenPos(Vector2 worldPos)
 		{
-			Vector2 ret = ((worldPos - new Vector2(this.focus.X, this.focus.Y)) + (MaximinusGame.Draw2D.ScreenSize / 2));
-			return ret;
+			return worldPos - this.focus + MaximinusGame.Draw2D.ScreenSize / 2;
 		}
 
 		public Vector2 ScreenPosToWorldPos(Vector2 screenPos)
 		{
-			return ((screenPos + new Vector2(this.focus.X, this.focus.Y)) - (MaximinusGame.Draw2D.ScreenSize / 2));
+			return screenPos + this.focus - MaximinusGame.Draw2D.ScreenSize / 2;
 		}
 
 		public Point WorldPosToLevelPos(Vector2 worldPos)
@@ -401,7 +400,7 @@ namespace Boulder
 
 		public Point WorldPosToLevelPos(Point worldPos)
 		{
-			Point pos = new Point((worldPos.X / 40), (worldPos.Y / 40));
+			Point pos = new Point(worldPos.X / DataTypes.CellSize, worldPos.Y / DataTypes.CellSize);
 			if (worldPos.Y < 0)
 			{
 				pos.Y -= 1;
@@ -419,7 +418,7 @@ namespace Boulder
 
 		public Vector2 LevelPosToWorldPos(Point levelPos)
 		{
-			return new Vector2((levelPos.X * 40), (levelPos.Y * 40));
+			return new Vector2(levelPos.X * DataTypes.CellSize, levelPos.Y * DataTypes.CellSize);
 		}
 
 		public Vector2 LevelPosToScreenPos(Point levelPos)

@@ -134,7 +134,7 @@ namespace Boulder
 			if (Id == ID.ConfirmRestartLevel) { deferredRestartLevel = false; }
 			else if (Id == ID.Main) { deferredLoadAndStartLevel = -1; }
 			else if (Id == ID.Pause) { AudioBoulder.PlaySFX(AudioBoulder.SFXID.Menu); deferredMainMenu = false; }
-			else if (Id == ID.ChooseLevel) { for (int c = 0; c < 5; c++) { ChooseLevel.Items[c + 1].Selectable = 4 - c <= Progression.NumberOfUnlockedLevels; } }
+			else if (Id == ID.ChooseLevel) { for (int c = 0; c < Level.NbLevels; c++) { ChooseLevel.Items[c + 1].Selectable = 4 - c <= Progression.NumberOfUnlockedLevels; } }
 			SetDefaultSelection();
 		}
 		
@@ -174,56 +174,48 @@ namespace Boulder
 			
 			string s1 = "               YES", s2 = "               NO", s0 = "      PAUSED";
 			
-			List<Item> xInit;
-			
 			{
-			int c = (int)ID.Pause;
 			List<Item> list = new List<Item>(); list.Add(Item.NewSeparator(s0, true));
 			list.Add(new Item(ActionCode.Pause_Resume, "RESUME"));
 			list.Add(new Item(ActionCode.Pause_KillMyself, "SUICIDE"));
 			list.Add(new Item(ActionCode.Pause_RestartLevel, "RESTART LEVEL"));
 			list.Add(new Item(ActionCode.Pause_MainMenu, "MAIN MENU"));
-			Pause = new Menus((ID)c, list);
+			Pause = new Menus(ID.Pause, list);
 			}
 			
 			{
-			int c = (int)ID.ConfirmRestartLevel;
 			List<Item> list = new List<Item>(); list.Add(Item.NewSeparator("RESTART LEVEL ?", true));
 			list.Add(new Item(ActionCode.RestartLevel_Yes, s1));
 			list.Add(new Item(ActionCode.RestartLevel_No, s2));
-			ConfirmRestartLevel = new Menus((ID)c, list);
+			ConfirmRestartLevel = new Menus(ID.ConfirmRestartLevel, list);
 			}
 			
 			{
-			int c = (int)ID.ConfirmQuit;
 			List<Item> list = new List<Item>(); list.Add(Item.NewSeparator("REALLY QUIT ?", true));
 			list.Add(new Item(ActionCode.Quit_Yes, s1));
 			list.Add(new Item(ActionCode.Quit_No, s2));
-			ConfirmQuit = new Menus((ID)c, list);
+			ConfirmQuit = new Menus(ID.ConfirmQuit, list);
 			}
 			
 			{
-			int c = (int)ID.Main;
 			List<Item> list = new List<Item>();
 			list.Add(new Item(ActionCode.MainPlay, "PLAY"));
 			list.Add(new Item(ActionCode.MainCredits, "CREDITS"));
-			MainMenu = new Menus((ID)c, list);
+			MainMenu = new Menus(ID.Main, list);
 			}
 
 			{
 			List<Item> list = new List<Item>(); list.Add(Item.NewSeparator("LEVEL CHOICE", true));
-			xInit = list;
-			for (int l = 0; l < 5; l++)
+			for (int l = 0; l < Level.NbLevels; l++)
 			{
 				int j = 4 - l; int i = Level.DisplayNumber(j);
-				xInit.Add(new Item((Menus.ActionCode)j, "     LEVEL " + (i != 0 ? "" : "   ") + i, true, false));
+				list.Add(new Item((Menus.ActionCode)j, "     LEVEL " + (i != 0 ? "" : "   ") + i, true, false));
 			}
-			ChooseLevel = new Menus(ID.ChooseLevel, xInit);
+			ChooseLevel = new Menus(ID.ChooseLevel, list);
 			}
 			
 			Item SeparatorHorizontal = Item.NewSeparator("                                                                ", false);
 			{
-			int c = (int)ID.Credits;
 			List<Item> list = new List<Item>(); list.Add(Item.NewSeparator("                CREDITS", true));
 			list.Add(SeparatorHorizontal);
 			list.Add(SeparatorHorizontal);
@@ -232,25 +224,23 @@ namespace Boulder
 			list.Add(SeparatorHorizontal);
 			list.Add(SeparatorHorizontal);
 			list.Add(SeparatorHorizontal);
-			Credits = new Menus((ID)c, list);
+			Credits = new Menus(ID.Credits, list);
 			}
 			
 			{
-			int c = (int)ID.EndLevel;
 			List<Item> list = new List<Item>(); list.Add(Item.NewSeparator("CONGRATULATIONS  ", true));
 			list.Add(new Item(ActionCode.EndLevel_Next, "       NEXT LEVEL", true, false));
 			list.Add(new Item(ActionCode.EndLevel_MainMenu, "       MAIN MENU", true, false));
-			EndLevel = new Menus((ID)c, list);
+			EndLevel = new Menus(ID.EndLevel, list);
 			}
 			
 			{
-			int c = (int)ID.EndLastLevel;
 			List<Item> list = new List<Item>(); list.Add(Item.NewSeparator("CONGRATULATIONS  ", true));
 			list.Add(Item.NewSeparator("      YOU REACHED THE", false));
 			list.Add(Item.NewSeparator("      EXIT OF THE MINE", false));
 			list.Add(Item.NewSeparator("... TO BE CONTINUED ...", false));
 			list.Add(new Item(ActionCode.EndLevel_MainMenu, "       MAIN MENU", true, false));
-			EndLastLevel = new Menus((ID)c, list);
+			EndLastLevel = new Menus(ID.EndLastLevel, list);
 			}
 			
 			PurchaseButtonMainMenu = new UIBoxBoulder(UIBoxBoulder.ID.Transparent1, new Point(280, 50), new Point(252, 619), new Point(-252, 619), true, false, 0.66f);
@@ -298,11 +288,11 @@ namespace Boulder
 		
 		public static void DeferredLoadAndStartLevel(int newLevelNumber, Menus menuInput)
 		{
-			int i1 = newLevelNumber == -2 ? 0 : Level.DisplayNumber(newLevelNumber);
+			int displayNumber = newLevelNumber == -2 ? 0 : Level.DisplayNumber(newLevelNumber);
 
-			Utils.IntToString_NoAlloc(System.Math.Abs(i1), LevelNameStringBuilder);
+			Utils.IntToString_NoAlloc(System.Math.Abs(displayNumber), LevelNameStringBuilder);
 			
-			if (i1 < 0) { LevelNameStringBuilder.Insert(0, LevelNameMiddle); }
+			if (displayNumber < 0) { LevelNameStringBuilder.Insert(0, LevelNameMiddle); }
 			
 			LevelNameStringBuilder.Insert(0, LevelNamePre);
 			
@@ -316,7 +306,7 @@ namespace Boulder
 			switch (button)
 			{
 				case Buttons.Back:
-				if (menuInput.Id == ID.ConfirmQuit || menuInput.Id == (ID)ID.EndLevel || menuInput.Id == (ID)ID.EndLastLevel) {
+				if (menuInput.Id == ID.ConfirmQuit || menuInput.Id == ID.EndLevel || menuInput.Id == ID.EndLastLevel) {
 					//ignore
 				} else if (menuInput.Id == ID.Main) {
 					AudioBoulder.PlaySFX(AudioBoulder.SFXID.Menu);
@@ -328,16 +318,16 @@ namespace Boulder
 				break;
 				
 				case Buttons.Start:
-				if ((int)menuInput.Id == (int)ID.Pause) { HandleInput(menuInput, Buttons.B); }
+				if (menuInput.Id == ID.Pause) { HandleInput(menuInput, Buttons.B); }
 				break;
 
 				case Buttons.A:
 				if (menuInput.Id == ID.ChooseLevel)
 				{
 					AudioBoulder.PlaySFX(AudioBoulder.SFXID.Menu);
-					int newLevelNumber1 = (int)menuInput.SelectedAction;
-					if (newLevelNumber1 == 0 && Progression.NumberOfUnlockedLevels == 0) { newLevelNumber1 = -2; }
-					DeferredLoadAndStartLevel(newLevelNumber1, ChooseLevel);
+					int newLevelNumber = (int)menuInput.SelectedAction;
+					if (newLevelNumber == 0 && Progression.NumberOfUnlockedLevels == 0) { newLevelNumber = -2; }
+					DeferredLoadAndStartLevel(newLevelNumber, ChooseLevel);
 				} else if (menuInput.Id == ID.Credits) {
 					
 					HandleInput(menuInput, Buttons.B);
@@ -406,7 +396,7 @@ namespace Boulder
 					case ActionCode.EndLevel_Next:
 					AudioBoulder.PlaySFX(AudioBoulder.SFXID.Menu);
 					DontResetMoneyAndTools = true;
-					DeferredLoadAndStartLevel((Level.Instance.LevelNumber + 1) % 5, EndLevel);
+					DeferredLoadAndStartLevel((Level.Instance.LevelNumber + 1) % Level.NbLevels, EndLevel);
 					break;
 					
 					case ActionCode.EndLevel_MainMenu:
@@ -457,9 +447,7 @@ namespace Boulder
 				bool indexZero = MaximinusGame.SplashScreenFinished(4, 1);
 				bool stopIfTie = true;
 				
-				Rectangle tieRect = new Rectangle(927 - (int)(600 * titleScreenAnimBGChange.Transition) + titleScreenAnimBG.Width * 4, 177, 138, 114);
-				Rectangle creditsRectNormalized = tieRect; 
-				Rectangle creditsRect = creditsRectNormalized;
+				Rectangle creditsRect = new Rectangle(927 - (int)(600 * titleScreenAnimBGChange.Transition) + titleScreenAnimBG.Width * 4, 177, 138, 114);
 				for (int i = 0; i < TitleScreen.Length; i++)
 				{
 					Rectangle textureRect = new Rectangle(0, 0, TitleScreen[0].Tex.Width, TitleScreen[0].Tex.Height);
@@ -542,7 +530,7 @@ namespace Boulder
 						Level.LoadData(deferredLoadAndStartLevel);
 						deferredLoadAndStartLevel = -1;
 						new Level();				
-					} else if ((int)menu.Id == (int)ID.Pause && deferredMainMenu)
+					} else if (menu.Id == ID.Pause && deferredMainMenu)
 					{
 						Level.Instance.Loaded = false;
 						
@@ -574,12 +562,12 @@ namespace Boulder
 						item.Box.Offset = new Vector2(menu.backgroundBox.Offset.X - menu.backgroundBox.InsideSize.X / 2 + item.Box.InsideSize.X * 5 / 2, itemY);
 						item.Box.Draw(MaximinusGame.gameTime);
 
-						bool X1 = menu.Id == ID.ChooseLevel && !item.PulseLabel;
+						bool isLevelItem = menu.Id == ID.ChooseLevel && !item.PulseLabel;
 						MaximinusGame.Draw2D.DrawStringWithSelectEffect(
-							X1 && !item.Selectable ? Locked : item.Name,
-							new Vector2(item.Box.Offset.X + item.Box.InsideSize.X * 3 / 2 * ((item.Selectable || X1) ? 1 : 0), itemY - FontSizeYOver2),
+							isLevelItem && !item.Selectable ? Locked : item.Name,
+							new Vector2(item.Box.Offset.X + item.Box.InsideSize.X * 3 / 2 * ((item.Selectable || isLevelItem) ? 1 : 0), itemY - FontSizeYOver2),
 							Color.Black * menu.Transition.Transition,
-							(item.PulseLabel ? (Utils.LerpColor(Color.White, Color.Red, 1-MaximinusGame.PulsingRatioSmooth(MaximinusGame.gameTime, 1.0f))) : ((X1 && !item.Selectable) ? new Color(116, 116, 116) : Color.White)) * menu.Transition.Transition,
+							(item.PulseLabel ? (Utils.LerpColor(Color.White, Color.Red, 1-MaximinusGame.PulsingRatioSmooth(MaximinusGame.gameTime, 1.0f))) : ((isLevelItem && !item.Selectable) ? new Color(116, 116, 116) : Color.White)) * menu.Transition.Transition,
 							1, 1
 						);
 						itemY += GapY;
@@ -589,7 +577,7 @@ namespace Boulder
 						MaximinusGame.Draw2D.SpriteBatch.Draw(
 							Shop.Instance.selectionTex.Layers[MaximinusGame.CurrentFrame % Shop.Instance.selectionTex.Layers.Length].Tex,
 							Utils.LerpVector2(menu.Items[menu.previousSelection].Box.ActualCenterPos, menu.Items[menu.selection].Box.ActualCenterPos, menu.selectionChange.Transition),
-							null, Color.White * 1.0f, 0.0f, pointerOrigin, pointerScale, SpriteEffects.None, 0
+							null, Color.White, 0.0f, pointerOrigin, pointerScale, SpriteEffects.None, 0
 						);
 						
 					if (menu.Id == ID.Credits)

@@ -147,8 +147,8 @@ namespace Boulder
             ID = items.Count;
             OriginFloat = Vector2.One * Size / 2;
 
-            if (Size > 40 || 40 % Size != 0)
-                throw new Exception("texture size not correct : should be a divider of " + 40);
+            if (Size > DataTypes.CellSize || DataTypes.CellSize % Size != 0)
+                throw new Exception("texture size not correct : should be a divider of " + DataTypes.CellSize);
 
             AboveLiquid = new Maximinus.ObjDrawUpdateWithTransition(0.5f, false, false, false);
 
@@ -159,7 +159,7 @@ namespace Boulder
 
         private void UpdateOffsetLiquidItem()
         {
-            OffsetForSmallItems = new Vector2(subIndex.X * 40 / 2, subIndex.Y * 40 / 2);
+            OffsetForSmallItems = new Vector2(subIndex.X * DataTypes.CellSize / 2, subIndex.Y * DataTypes.CellSize / 2);
         }
 
         private bool HasNothingBelow
@@ -320,7 +320,7 @@ namespace Boulder
                         break;
                 }
                 MyParentCell.SolidIndex = -1;
-                offset = new Point(40 * (PosInLevel.X - X), 40 * (PosInLevel.Y - Y));
+                offset = new Point(DataTypes.CellSize * (PosInLevel.X - X), DataTypes.CellSize * (PosInLevel.Y - Y));
             }
             else // liquid : 2x2
             {

@@ -59,21 +59,21 @@ namespace Boulder
 			int height = sheetRect.Height;
 
 			paintColor = painColor;
-			origin = new Vector2((float)20, (float)20);
+			origin = new Vector2(DataTypes.CellSize / 2, DataTypes.CellSize / 2);
 
-			srcRect.Width = 40;
-			srcRect.Height = 40;
+			srcRect.Width = DataTypes.CellSize;
+			srcRect.Height = DataTypes.CellSize;
 
 
 
 			//bigTex should be square and we should be able to cut it into some convenient amout of blocks
 
-			if (width != height || width % 40 != 0)
+			if (width != height || width % DataTypes.CellSize != 0)
 			{
-				throw new System.Exception("big tex not correct size, should be square and multiple of " + 40);
+				throw new System.Exception("big tex not correct size, should be square and multiple of " + DataTypes.CellSize);
 			}
 
-			CellByDimension = width / 40;
+			CellByDimension = width / DataTypes.CellSize;
 			HasShinyReflection = hasShiny;
 
 
@@ -194,7 +194,7 @@ namespace Boulder
 
 		public Rectangle FinalSourceRectangle( int levelX,  int levelY)
 		{
-			Rectangle miniSource = new Rectangle(40 * Utils.Modulo(levelX, CellByDimension) + this.sheetRect.X, 40 * Utils.Modulo(levelY, CellByDimension) + this.sheetRect.Y, this.srcRect.Width, this.srcRect.Height);
+			Rectangle miniSource = new Rectangle(DataTypes.CellSize * Utils.Modulo(levelX, CellByDimension) + this.sheetRect.X, DataTypes.CellSize * Utils.Modulo(levelY, CellByDimension) + this.sheetRect.Y, this.srcRect.Width, this.srcRect.Height);
 			return miniSource;
 		}
 
@@ -205,7 +205,7 @@ namespace Boulder
 			float scale = cell.Scale;
 			if (scale != 1)
 			{
-				final += Vector2.One * (1f-scale) * 40 / 2f;
+				final += Vector2.One * (1f-scale) * DataTypes.CellSize / 2f;
 			}
 			float rotation = 0;
 			float scaleInDrawing = scale;
@@ -223,7 +223,7 @@ namespace Boulder
 					if (vertical)
 					{
 						rotation = (float)System.Math.PI / 2;
-						secondOffset = Vector2.UnitX * 40;
+						secondOffset = Vector2.UnitX * DataTypes.CellSize;
 					}
 
 					if ((cell.ElevatorCellPrevious == null) || (cell.ElevatorCellNext == null))

@@ -19,7 +19,6 @@ namespace Boulder
 		private const int ValueCoal = 100 ;
 		private const int ValueCoeff = 2;
 
-		private const int tiles_width = 40;
 		
         public static CellMineLogic Instance;
 
@@ -32,7 +31,7 @@ namespace Boulder
 		{
 			public const float LifeTime = 1f;
 			public static readonly Vector2 EndPos = GUI.Instance.uiBoxMoney.ActualCenterPos - Vector2.UnitX * 100f;
-			public static readonly Vector2 Origin = new Vector2(tiles_width*0.5f, tiles_width*0.5f);
+			public static readonly Vector2 Origin = new Vector2(DataTypes.CellSize * 0.5f, DataTypes.CellSize * 0.5f);
 
 			public Rectangle itemRect;
 
@@ -93,7 +92,7 @@ namespace Boulder
 					popupValue.Insert(0, CellMineLogic.Instance.ValueStrings[(int)baseType]);
 					popupValue.Insert(0, prePopup);
 					Vector2 mes = MaximinusGame.Draw2D.Font.MeasureString(popupValue);
-					popupOffset = veloSens ? Vector2.UnitX * tiles_width : Vector2.UnitX * mes.X * -1;
+					popupOffset = veloSens ? Vector2.UnitX * DataTypes.CellSize : Vector2.UnitX * mes.X * -1;
 				}
 				else
 				{
@@ -161,7 +160,7 @@ namespace Boulder
 
 			// particle effects are a bit "heavier" than just acknowledging cash gain...
 			// skip some if in intro, for faster level transitions
-			if (Level.IsIntro == false || (Maximinus.MaximinusGame.CurrentFrame % 3 == 0 && CameraBoulder.Instance.FrustrumRectangle.Contains(Utils.Vec2ToPoint(new Vector2(levelPos.X * tiles_width, levelPos.Y * tiles_width)))))
+			if (Level.IsIntro == false || (Maximinus.MaximinusGame.CurrentFrame % 3 == 0 && CameraBoulder.Instance.FrustrumRectangle.Contains(Utils.Vec2ToPoint(new Vector2(levelPos.X * DataTypes.CellSize, levelPos.Y * DataTypes.CellSize)))))
 			{
 				if (addParticles)
 				{
@@ -219,7 +218,7 @@ namespace Boulder
 								CameraBoulder.Instance.LevelPosToScreenPos(it.levelStartPos) + // center of cell
 								(Item.Origin) + // origin of splitted cell set at the center
 								(it.CellDivisionOffsets[i] * (1f + linear2)) // offset from center, + push away
-								+ Vector2.UnitY * (tiles_width * 0.5f) * linear2, // fall a bit as well
+								+ Vector2.UnitY * (DataTypes.CellSize * 0.5f) * linear2, // fall a bit as well
 								it.cellRects[i],
 								it.color * (1f - (float)Math.Pow(linear2, 5.0)), // fast fadeout towards the end
 								// we don't want any rotation of the sprite

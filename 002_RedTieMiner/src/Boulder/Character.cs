@@ -149,7 +149,7 @@ namespace Boulder
 		public void ResetIntroMiner()
 		{
 			Reset();
-			this.position = CameraBoulder.Instance.LevelPosToWorldPos(introResetPos) - Vector2.UnitX * 40.0f/2.0f;
+			this.position = CameraBoulder.Instance.LevelPosToWorldPos(introResetPos) - Vector2.UnitX * DataTypes.CellSize / 2.0f;
 			UpdateOnPositionChanged();
 			this.introMinerMineDown = false;
 		}
@@ -210,7 +210,7 @@ namespace Boulder
 			posOffset.X += StartShopPos.OffsetChar.X;
 			posOffset.Y += StartShopPos.OffsetChar.Y;
 			
-			this.position = this.origin + new Vector2(posOffset.X*40, posOffset.Y*40);
+			this.position = this.origin + new Vector2(posOffset.X * DataTypes.CellSize, posOffset.Y * DataTypes.CellSize);
 			UpdateOnPositionChanged();
 			this.velocity = Vector2.Zero;
 			
@@ -414,7 +414,7 @@ namespace Boulder
 				if(PlaySplashAnim)
 				{
 					this.splashAnimPlayer.ReplayAnimation(waterSplash);
-					splashPos = Position - Vector2.UnitY * 40.0f * 0.25f;
+					splashPos = Position - Vector2.UnitY * DataTypes.CellSize * 0.25f;
 					if(! this.IsIntroMiner) 
 						AudioBoulder.PlaySFX(AudioBoulder.SFXID.Plouf);
 				}
@@ -550,10 +550,10 @@ namespace Boulder
 			}
 			
 			// Gravity
-			velocity.Y += 0.3f * gravityUse;
+			velocity.Y += Statics.Gravity * gravityUse;
 			
 			// Gravité max = 12
-			velocity.Y = Math.Min(velocity.Y, 12.0f);
+			velocity.Y = Math.Min(velocity.Y, Statics.MaxVeloY);
 			
 			// World Interactions
 			if(Swimming)
@@ -587,7 +587,7 @@ namespace Boulder
 					{
 						AudioBoulder.PlaySFX(AudioBoulder.SFXNoDoubleID.Jumping);
 						
-						velocity.Y = -9.0f;
+						velocity.Y = -Statics.JumpSpeed;
 						
 						if(this.mainState != MainState.ActivatePickAxle)
 						{
@@ -623,10 +623,10 @@ namespace Boulder
 			}
 			
 			// Safeguards
-			this.velocity.Y = MathHelper.Clamp(this.velocity.Y, -12.0f, 12.0f);
+			this.velocity.Y = MathHelper.Clamp(this.velocity.Y, -Statics.MaxVeloY, Statics.MaxVeloY);
 			
 			// Collision X inhibit
-			if(Math.Abs(velocity.X) > 4.5f) { velocity.X = MathHelper.Clamp(velocity.X, -4.5f, 4.5f); }
+			if(Math.Abs(velocity.X) > Statics.RunSpeed) { velocity.X = MathHelper.Clamp(velocity.X, -Statics.RunSpeed, Statics.RunSpeed); }
 			else if(velocity.X != 0.0f)
 			{
 				velocity.X *= HasFeetOnTheGround ? 0.85f : 0.92f; // friction
@@ -643,7 +643,7 @@ namespace Boulder
 				
 				if(! this.HasFeetOnTheGround && Level.Instance.GetCell(posInLevel.X, posInLevel.Y-1).CanReceiveNewSolid)
 				{
-					float destOffset = CameraBoulder.Instance.LevelPosToWorldPos(posInLevel).X + 20.0f;
+					float destOffset = CameraBoulder.Instance.LevelPosToWorldPos(posInLevel).X + DataTypes.CellSize / 2.0f;
 					{
 						destOffset += 4 * Math.Sign(this.position.X - destOffset);
 					}
@@ -927,7 +927,7 @@ namespace Boulder
 			this.wantedDirection = dir;
 			
 			if(wantedSteer != 0.0f)
-				this.velocity.X += wantedSteer * 4.5f * 0.2f;
+				this.velocity.X += wantedSteer * Statics.RunSpeed * 0.2f;
 		}
 		
 		bool wantedJump;

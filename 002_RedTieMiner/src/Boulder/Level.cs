@@ -285,8 +285,8 @@ namespace Boulder
 
 			Point levelPos = Utils.Vec2ToPoint(CameraBoulder.Instance.LevelPosToWorldPos(cell.RealPosInLevel));
 
-			int liquidX = (worldPos.X - levelPos.X) / 20;
-			int liquidY = (worldPos.Y - levelPos.Y) / 20;
+			int liquidX = (worldPos.X - levelPos.X) / (DataTypes.CellSize / DataTypes.SubCellDivision);
+			int liquidY = (worldPos.Y - levelPos.Y) / (DataTypes.CellSize / DataTypes.SubCellDivision);
 
 			return cell.LiquidIndexes[liquidX, liquidY];
 		}
@@ -501,7 +501,7 @@ namespace Boulder
 				return;
 			MaximinusGame.Draw2D.SpriteBatch.Draw(
 					Textures.Sheet.Texture,
-					CameraBoulder.Instance.LevelPosToScreenPos(Statics.mainChar.CellSelected) + Vector2.One * 40f / 2,
+					CameraBoulder.Instance.LevelPosToScreenPos(Statics.mainChar.CellSelected) + Vector2.One * DataTypes.CellSize / 2,
 					Textures.Sheet.SourceRectangle(cellSelectedIndex),
 					Color.White,
 					0,

@@ -53,7 +53,7 @@ namespace Boulder
             get
             {
                 var oringalPos = Utils.Vec2ToPoint(CameraBoulder.Instance.LevelPosToWorldPos(PosInLevel));
-                Rectangle baseRect = new Rectangle(oringalPos.X, oringalPos.Y, 40, 40);
+                Rectangle baseRect = new Rectangle(oringalPos.X, oringalPos.Y, DataTypes.CellSize, DataTypes.CellSize);
 
                 baseRect.X += offset.X;
                 baseRect.Y += offset.Y;

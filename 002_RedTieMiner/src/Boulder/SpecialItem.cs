@@ -346,7 +346,7 @@ namespace Boulder
 			v = CameraBoulder.Instance.LevelPosToWorldPos(Level.Instance.EndCell.RealPosInLevel);
 
 			//Sac loot
-			ExitAnim.Position = v - new Vector2(exitAnim.Animation.Layers[0].Tex.Width / 2, exitAnim.Animation.Layers[0].Tex.Height / 2) - (Vector2.UnitY * DataTypes.CellSize * ((5f)/2f)) ;
+			ExitAnim.Position = v - new Vector2(exitAnim.Animation.Layers[0].Tex.Width / 2, exitAnim.Animation.Layers[0].Tex.Height / 2) - (Vector2.UnitY * DataTypes.CellSize * 2.5f);
 
 			//Porte
 			Vector2 pos = v + (Vector2.UnitY * DataTypes.CellSize * 0.375f) + (Vector2.UnitX * -43f);

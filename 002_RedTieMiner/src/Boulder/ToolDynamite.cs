@@ -25,7 +25,7 @@ namespace Boulder
             {
                 base.OnLaunch();
                 PersistentEntities.TNT.Start((Statics.mainChar.Position +
-                    Vector2.UnitX * 40f * (Statics.mainChar.VeloSens ? 1 : -1)).RoundFloatPos());
+                    Vector2.UnitX * BoulderDataTypes.DataTypes.CellSize * (Statics.mainChar.VeloSens ? 1 : -1)).RoundFloatPos());
                 Point pTnt = CameraBoulder.Instance.WorldPosToLevelPos(PersistentEntities.TNT.Position);
                 CellsInRangeOfExplosion.Clear();
                 for (int x = pTnt.X - (int)ExplosionRadiusInCells; x <= pTnt.X + ExplosionRadiusInCells; ++x)

@@ -68,12 +68,12 @@ namespace Boulder
 
 			for(int i = 0; Enum.IsDefined(typeof(SFXID), i); i++)
 			{
-				SFX.Add(MaximinusGame.ContentManager.Load<SoundEffect>("Audio//SFX/" + ((SFXID)i).ToString()));
+				SFX.Add(MaximinusGame.ContentManager.Load<SoundEffect>("Audio/SFX/" + ((SFXID)i).ToString()));
 			}
 
 			for(int i = 0; Enum.IsDefined(typeof(SFXNoDoubleID), i); i++)
 			{
-				SFXNoDoubles.Add(MaximinusGame.ContentManager.Load<SoundEffect>("Audio//SFX/" + ((SFXNoDoubleID)i).ToString()).CreateInstance());
+				SFXNoDoubles.Add(MaximinusGame.ContentManager.Load<SoundEffect>("Audio/SFX/" + ((SFXNoDoubleID)i).ToString()).CreateInstance());
 				SFXNoDoubles[SFXNoDoubles.Count - 1].IsLooped = false;
 				SFXNoDoubles[SFXNoDoubles.Count - 1].Volume = SFXVolume;
 				SFXNoDoubles[SFXNoDoubles.Count - 1].Stop();
@@ -81,7 +81,7 @@ namespace Boulder
 
 			for(int i = 0; Enum.IsDefined(typeof(SFXLOOPID), i); i++)
 			{
-				SFXloops.Add(MaximinusGame.ContentManager.Load<SoundEffect>("Audio//SFX/" + ((SFXLOOPID)i).ToString()).CreateInstance());
+				SFXloops.Add(MaximinusGame.ContentManager.Load<SoundEffect>("Audio/SFX/" + ((SFXLOOPID)i).ToString()).CreateInstance());
 				SFXloops[SFXloops.Count - 1].IsLooped = true;
 				SFXloops[SFXloops.Count - 1].Play();
 				SFXloops[SFXloops.Count - 1].Volume = 0;

@@ -47,14 +47,14 @@ namespace Boulder
 			{
 				if (CanCreate(SelectedCell))
 				{
-					Boulder.AudioBoulder.PlaySFX(Boulder.AudioBoulder.SFXID.BlockCreating);
+					AudioBoulder.PlaySFX(AudioBoulder.SFXID.BlockCreating);
 					rateOfFire.Shoot();
 					SelectedCell.BaseType = BaseType.Unbreakable;
 					SelectedCell.Scale = 0;
 				}
 				else
 				{
-					Boulder.AudioBoulder.PlaySFX(Boulder.AudioBoulder.SFXID.Error);
+					AudioBoulder.PlaySFX(AudioBoulder.SFXID.Error);
 				}
 			}
 		}
@@ -63,16 +63,16 @@ namespace Boulder
 		{
 			AimAndShootLogic();
 
-			if (status == Boulder.AimAndReleaseTool.Status.Shooting || status == Boulder.AimAndReleaseTool.Status.AfterProjectileStopped)
+			if (status == Status.Shooting || status == Status.AfterProjectileStopped)
 			{
-				status = Boulder.AimAndReleaseTool.Status.None;
+				status = Status.None;
 			}
 
 			if (Transition.Transition > 0)
 			{
 				Point CharPos = Statics.mainChar.PosLevel;
 
-				bool isAiming = status == Boulder.AimAndReleaseTool.Status.Aiming && Statics.input.CurrentDirectionAllSticks.Length() > 0.3f;
+				bool isAiming = status == Status.Aiming && Statics.input.CurrentDirectionAllSticks.Length() > 0.3f;
 				double wantedAngle = isAiming ? Maximinus.MyMath.AngleRadFromVectorNorm(Vector2.Normalize(Statics.input.CurrentDirectionAllSticks * new Vector2(1f, -1f))) : 0d;
 
 				foreach (Point offset in Offsets)
@@ -98,7 +98,7 @@ namespace Boulder
 							SelectedCell = cellTmp;
 							if (SelectedCell != oldSelectedCell)
 							{
-								Boulder.AudioBoulder.PlaySFX(Boulder.AudioBoulder.SFXID.Menu);
+								AudioBoulder.PlaySFX(AudioBoulder.SFXID.Menu);
 							}
 						}
 					}

@@ -198,15 +198,11 @@ namespace Boulder
 
 				if (NbLiquids > 0)
 				{
-					int currentIndex;
-					int[,] array = LiquidIndexes;
-					int boundOne = array.GetUpperBound(0);
-					int boundTwo = array.GetUpperBound(1);
-					for (int i = array.GetLowerBound(0); i <= boundOne; ++i)
+					for (int i = 0; i < 2; ++i)
 					{
-						for (int j = array.GetLowerBound(1); j <= boundTwo; ++j)
+						for (int j = 0; j < 2; ++j)
 						{
-							currentIndex = array[i, j];
+							int currentIndex = LiquidIndexes[i, j];
 							if (currentIndex != -1)
 							{
 								DynamicItem.items[currentIndex].Update();

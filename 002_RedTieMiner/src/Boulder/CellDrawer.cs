@@ -51,14 +51,14 @@ namespace Boulder
 			updater = new Updater();
 		}
 				
-		public CellDrawer(Rectangle sheetRect, Rectangle itemRect, Color painColor, bool hasShiny)
+		public CellDrawer(Rectangle sheetRect, Rectangle itemRect, Color paintColor, bool hasShiny)
 		{
 			this.sheetRect = sheetRect;
 			this.itemRect = itemRect;
 			int width = sheetRect.Width;
 			int height = sheetRect.Height;
 
-			paintColor = painColor;
+			this.paintColor = paintColor;
 			origin = new Vector2(DataTypes.CellSize / 2, DataTypes.CellSize / 2);
 
 			srcRect.Width = DataTypes.CellSize;
@@ -83,7 +83,7 @@ namespace Boulder
 		{
 			Cell cell = Level.Instance.GetCell(levelX, levelY);
 			Vector2 screenPos = CameraBoulder.Instance.LevelPosToScreenPos(new Point(levelX, levelY));
-			shinyOffsetRatio = (float)MaximinusGame.gameTime.TotalGameTime.TotalSeconds%1f/1;
+			shinyOffsetRatio = (float)MaximinusGame.gameTime.TotalGameTime.TotalSeconds % 1f;
 
 			switch (cell.BaseType)
 			{
@@ -166,19 +166,14 @@ namespace Boulder
 
 		public static void Draw_Liquids(Cell cell)
 		{
-			int nbLiq  = cell.NbLiquids;
-			if (nbLiq > 0)
+			if (cell.NbLiquids > 0)
 			{
-				int[,] liqArray = cell.LiquidIndexes;
-				int k = liqArray.GetUpperBound(0);
-				int f = liqArray.GetUpperBound(1);
-
-				for (int i = liqArray.GetLowerBound(0); i <= k; i++)
+				for (int i = 0; i < 2; i++)
 				{
-					for (int j = liqArray.GetLowerBound(1); j <= f; j++)
+					for (int j = 0; j < 2; j++)
 					{
 
-						var index = liqArray[i, j];
+						var index = cell.LiquidIndexes[i, j];
 						if(index != -1)DynamicItem.items[index].Draw();
 
 					}
@@ -194,8 +189,7 @@ namespace Boulder
 
 		public Rectangle FinalSourceRectangle( int levelX,  int levelY)
 		{
-			Rectangle miniSource = new Rectangle(DataTypes.CellSize * Utils.Modulo(levelX, CellByDimension) + this.sheetRect.X, DataTypes.CellSize * Utils.Modulo(levelY, CellByDimension) + this.sheetRect.Y, this.srcRect.Width, this.srcRect.Height);
-			return miniSource;
+			return new Rectangle(DataTypes.CellSize * Utils.Modulo(levelX, CellByDimension) + this.sheetRect.X, DataTypes.CellSize * Utils.Modulo(levelY, CellByDimension) + this.sheetRect.Y, this.srcRect.Width, this.srcRect.Height);
 		}
 
 		private void DrawInstance(int levelX, int levelY, Cell cell, Vector2 screenPos)

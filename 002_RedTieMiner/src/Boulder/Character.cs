@@ -987,7 +987,7 @@ namespace Boulder
 				
 				if(CameraBoulder.Instance.FrustrumRectangle.Intersects(Intro.WarningWorldRectangle))
 				{
-					Vector2 warningPos = CameraBoulder.Instance.LevelPosToScreenPos(new Point(195/5, 465/5));
+					Vector2 warningPos = CameraBoulder.Instance.LevelPosToScreenPos(new Point(39, 93));
 					Maximinus.MaximinusGame.Draw2D.SpriteBatch.Draw
 					(
 					 Textures.Sheet.Texture, warningPos, Intro.WarningAccidents, Color.White

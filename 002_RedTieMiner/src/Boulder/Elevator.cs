@@ -55,7 +55,7 @@ namespace Boulder
 				PersistentEntities.ElevatorBuilderPreviousCell = null;
 				PersistentEntities.ElevatorBuilderCellCounter = 0;
 				PersistentEntities.ElevatorBuilder.Start(Vector2.Zero);
-				Boulder.AudioBoulder.PlaySFX(Boulder.AudioBoulder.SFXID.DoorChange);
+				AudioBoulder.PlaySFX(AudioBoulder.SFXID.DoorChange);
 			}
 		}
 
@@ -71,13 +71,13 @@ namespace Boulder
 		{
 			AimAndShootLogic();
 
-			if (status == Boulder.AimAndReleaseTool.Status.Shooting || status == Boulder.AimAndReleaseTool.Status.AfterProjectileStopped)
+			if (status == Status.Shooting || status == Status.AfterProjectileStopped)
 			{
-				status = Boulder.AimAndReleaseTool.Status.None;
+				status = Status.None;
 			}
 			if (Transition.Transition > 0)
 			{
-				if (status == Boulder.AimAndReleaseTool.Status.Aiming &&
+				if (status == Status.Aiming &&
 					Statics.input.CurrentDirectionAllSticks.Length() > 0.3f)
 				{
 					Direction directionMouse = direction;
@@ -93,7 +93,7 @@ namespace Boulder
 
 					if (direction != directionMouse)
 					{
-						Boulder.AudioBoulder.PlaySFX(Boulder.AudioBoulder.SFXID.Menu);
+						AudioBoulder.PlaySFX(AudioBoulder.SFXID.Menu);
 					}
 				}
 

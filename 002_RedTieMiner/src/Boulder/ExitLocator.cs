@@ -8,7 +8,7 @@ using MaximinusDataTypes;
 
 namespace Boulder
 {
-	class ExitLocator : Boulder.Tool
+	class ExitLocator : Tool
 	{
 		private Maximinus.Timer timer;
 
@@ -102,9 +102,9 @@ namespace Boulder
 
 				Maximinus.MaximinusGame.Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture,
 					DrawPos,
-					label, Color.White * 00.95f, 0, new Vector2(label.Width / 2, label.Height / 2), scale, SpriteEffects.None, 0);
+					label, Color.White * 0.95f, 0, new Vector2(label.Width / 2, label.Height / 2), scale, SpriteEffects.None, 0);
 
-				DrawPos += Vector2.UnitY * 1 * 20;
+				DrawPos += Vector2.UnitY * 20;
 
 				if (Transition.Transition == 1f)
 				{

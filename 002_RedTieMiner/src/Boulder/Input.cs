@@ -179,21 +179,21 @@ namespace Boulder
 							if(Level.IsIntro && Level.Instance.Loaded)
 							{
 								if(Intro.PhoneRinging)
-									Statics.mainChar.HandleInput(Vector2.UnitX * -(1f / 2));
+									Statics.mainChar.HandleInput(Vector2.UnitX * -0.5f);
 								else
 									if(Intro.phoneDialogFinished && !Intro.elevator1Reached)
 									{
-										Statics.mainChar.HandleInput(Vector2.UnitX * -(1 / 1f));
+										Statics.mainChar.HandleInput(-Vector2.UnitX);
 									}
 									else
 										if(Intro.cabin1CloseEnough && !Intro.cabin1HoppedInto)
 										{
-											Statics.mainChar.HandleInput(Vector2.UnitX * -(1 / 2f));
+											Statics.mainChar.HandleInput(Vector2.UnitX * -0.5f);
 										}
 										else
 											if(Intro.cabin1HoppedInto && !Intro.cabin1Finished)
 											{
-												Statics.mainChar.HandleInput(Vector2.UnitY * -(1 / 1f) + Vector2.UnitX * 0.01f);
+												Statics.mainChar.HandleInput(-Vector2.UnitY + Vector2.UnitX * 0.01f);
 											}
 											else
 												if(Intro.cabin1Finished && !Intro.cabin1HoppedOutOf)

@@ -80,9 +80,7 @@ namespace Boulder
 						try
 						{
 
-							if (!MaximinusGame.ContentLoadFinished || Menus.deferredMainMenu || Level.Instance == null || !Level.Instance.Loaded || !Statics.UpdateGameplay)
-								;
-							else
+							if (MaximinusGame.ContentLoadFinished && !Menus.deferredMainMenu && Level.Instance != null && Level.Instance.Loaded && Statics.UpdateGameplay)
 								Level.Instance.Update(ID);
 						}
 						catch (System.Exception ex)
@@ -130,7 +128,7 @@ namespace Boulder
 		}
 
 		DynamicGravity dynamicGravity;
-		public Microsoft.Xna.Framework.Point DataSize;
+		public Point DataSize;
 		public Cell StartCell;
 		public Cell EndCell;
 		private Cell[,] Cells;
@@ -153,8 +151,7 @@ namespace Boulder
 		}
 		public static int DisplayNumber(int levelRealNumber)
 		{
-			const int TotalLvlNum = Level.NbLevels;
-			return (TotalLvlNum - levelRealNumber) * -1;
+			return levelRealNumber - Level.NbLevels;
 		}
 
 		//Used for LoadRatio

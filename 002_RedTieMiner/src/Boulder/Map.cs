@@ -148,7 +148,7 @@ namespace Boulder
 				textureTrans.SetData(colors);
 
 				zoomWidthMaximum = Math.Min(MapSize.X, MapSize.Y);
-				zoomWidth = defaultZoomWidth - 0;
+				zoomWidth = defaultZoomWidth;
 
 				UpdateZoom(false);
 
@@ -268,9 +268,7 @@ namespace Boulder
 		{
 			if (stick != Vector2.Zero && MaximinusGame.CurrentFrame % 2 == 0)
 			{
-				int step = 1;
-
-				step *= (int)MathHelper.Lerp(1, 8, Maximinus.Utils.clampRatio(-0.2f + (float)(zoomWidth - zoomWidthMinimum) / (float)(zoomWidthMaximum - zoomWidthMinimum)));
+				int step = (int)MathHelper.Lerp(1, 8, Maximinus.Utils.clampRatio(-0.2f + (float)(zoomWidth - zoomWidthMinimum) / (float)(zoomWidthMaximum - zoomWidthMinimum)));
 
 				focus.X += step * (Math.Abs(stick.X) < 0.2f ? 0 : Math.Sign(stick.X));
 				focus.Y -= step * (Math.Abs(stick.Y) < 0.2f ? 0 : Math.Sign(stick.Y));

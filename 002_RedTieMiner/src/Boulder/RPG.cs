@@ -122,7 +122,7 @@ namespace Boulder {
                                                       1, needFlip ? SpriteEffects.FlipVertically : SpriteEffects.None, 0);
 
                 arrowAnimPlayer.Draw(MaximinusGame.gameTime, MaximinusGame.Draw2D.SpriteBatch,
-                                     noOffsetPos + cheatOffset + offset + MyMath.VectorNormFromAngleRad(directionRadians) * (iconRect.Width / 1 + arrowAnimPlayer.Origin.X),
+                                     noOffsetPos + cheatOffset + offset + MyMath.VectorNormFromAngleRad(directionRadians) * (iconRect.Width + arrowAnimPlayer.Origin.X),
                                      Statics.UpdateGameplay ? 1 : 0, directionRadians, SpriteEffects.None, 0, Color.White * Transition.Transition * 0.75f);
             }
         }

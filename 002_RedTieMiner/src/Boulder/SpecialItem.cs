@@ -247,7 +247,7 @@ namespace Boulder
 	
 									if(Intro.PhoneDialogStatus == 0)
 									{
-										tempScreenPos.X -= (int)(rectBulle.Width * 2);
+										tempScreenPos.X -= rectBulle.Width * 2;
 										tempScreenPos.Y -= 35;
 									}
 									else

@@ -46,7 +46,7 @@ namespace Boulder
                 for (int y = 0; y < Tex.Height; y++)
                 {
                     int i = y * Tex.Width + x;
-                    Data[x, y] = data[i].A == 0 ? false : true;
+                    Data[x, y] = data[i].A != 0;
                 }
 
             Size = new Point(Tex.Width, Tex.Height);

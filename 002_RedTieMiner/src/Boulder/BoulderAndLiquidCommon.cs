@@ -166,12 +166,12 @@ namespace Boulder
         {
             get
             {
-                int yMinusOne = PosInLevel.Y + 1;
+                int yBelow = PosInLevel.Y + 1;
 
                 if (IsSolidRatherThanLiquid)
-                    return Level.Instance.GetCell(PosInLevel.X, yMinusOne).CanReceiveNewSolid;
+                    return Level.Instance.GetCell(PosInLevel.X, yBelow).CanReceiveNewSolid;
                 else if (subIndex.Y == 1)
-                    return Level.Instance.GetCell(PosInLevel.X, yMinusOne).CanReceiveNewLiquid(subIndex.X, 0);
+                    return Level.Instance.GetCell(PosInLevel.X, yBelow).CanReceiveNewLiquid(subIndex.X, 0);
                 else
                     return MyParentCell.CanReceiveNewLiquid(subIndex.X, subIndex.Y + 1);
             }
@@ -192,8 +192,8 @@ namespace Boulder
 
                 if (IsSolidRatherThanLiquid)
                 {
-                    var YMinusOneCellBaseType = Level.Instance.GetCell(PosInLevel.X, PosInLevel.Y + 1).BaseType;
-                    if (YMinusOneCellBaseType == BaseType.Soil || YMinusOneCellBaseType == BaseType.Unbreakable)
+                    var belowCellBaseType = Level.Instance.GetCell(PosInLevel.X, PosInLevel.Y + 1).BaseType;
+                    if (belowCellBaseType == BaseType.Soil || belowCellBaseType == BaseType.Unbreakable)
                     {
                         slideSens = (Direction)(-1);
                         return false;

@@ -315,8 +315,8 @@ namespace Boulder
 			
 			if (mainState == MainState.Drowned)
 			{
-				Rectangle outlineBistro = new Rectangle((int)WantedPos.X-16, (int)WantedPos.Y-15, 33, 24);
-				Maximinus.Utils.Rectangle_GetCorners(outlineBistro, CollisionCornersNext);
+				Rectangle outlineDrowned = new Rectangle((int)WantedPos.X-16, (int)WantedPos.Y-15, 33, 24);
+				Maximinus.Utils.Rectangle_GetCorners(outlineDrowned, CollisionCornersNext);
 			}
 			else
 			{

@@ -80,7 +80,7 @@ namespace Boulder
 				if (status == Status.Aiming &&
 					Statics.input.CurrentDirectionAllSticks.Length() > 0.3f)
 				{
-					Direction directionMouse = direction;
+					Direction previousDirection = direction;
 					Vector2 Norm = Vector2.Normalize(Statics.input.CurrentDirectionAllSticks * new Vector2(1f, -1f));
 					if (Math.Abs(Norm.X) > Math.Abs(Norm.Y))
 					{
@@ -91,7 +91,7 @@ namespace Boulder
 						direction = (Norm.Y > 0f) ? Direction.Down : Direction.Up;
 					}
 
-					if (direction != directionMouse)
+					if (direction != previousDirection)
 					{
 						AudioBoulder.PlaySFX(AudioBoulder.SFXID.Menu);
 					}

@@ -172,10 +172,10 @@ namespace Boulder
 			deferredRestartLevel = false;
 			deferredLoadAndStartLevel = -1;
 			
-			string s1 = "               YES", s2 = "               NO", s0 = "      PAUSED";
+			string yes = "               YES", no = "               NO", paused = "      PAUSED";
 			
 			{
-			List<Item> list = new List<Item>(); list.Add(Item.NewSeparator(s0, true));
+			List<Item> list = new List<Item>(); list.Add(Item.NewSeparator(paused, true));
 			list.Add(new Item(ActionCode.Pause_Resume, "RESUME"));
 			list.Add(new Item(ActionCode.Pause_KillMyself, "SUICIDE"));
 			list.Add(new Item(ActionCode.Pause_RestartLevel, "RESTART LEVEL"));
@@ -185,15 +185,15 @@ namespace Boulder
 			
 			{
 			List<Item> list = new List<Item>(); list.Add(Item.NewSeparator("RESTART LEVEL ?", true));
-			list.Add(new Item(ActionCode.RestartLevel_Yes, s1));
-			list.Add(new Item(ActionCode.RestartLevel_No, s2));
+			list.Add(new Item(ActionCode.RestartLevel_Yes, yes));
+			list.Add(new Item(ActionCode.RestartLevel_No, no));
 			ConfirmRestartLevel = new Menus(ID.ConfirmRestartLevel, list);
 			}
 			
 			{
 			List<Item> list = new List<Item>(); list.Add(Item.NewSeparator("REALLY QUIT ?", true));
-			list.Add(new Item(ActionCode.Quit_Yes, s1));
-			list.Add(new Item(ActionCode.Quit_No, s2));
+			list.Add(new Item(ActionCode.Quit_Yes, yes));
+			list.Add(new Item(ActionCode.Quit_No, no));
 			ConfirmQuit = new Menus(ID.ConfirmQuit, list);
 			}
 			

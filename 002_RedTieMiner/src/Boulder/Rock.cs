@@ -52,8 +52,8 @@ namespace Boulder
         {
             get
             {
-                var oringalPos = Utils.Vec2ToPoint(CameraBoulder.Instance.LevelPosToWorldPos(PosInLevel));
-                Rectangle baseRect = new Rectangle(oringalPos.X, oringalPos.Y, DataTypes.CellSize, DataTypes.CellSize);
+                var originalPos = Utils.Vec2ToPoint(CameraBoulder.Instance.LevelPosToWorldPos(PosInLevel));
+                Rectangle baseRect = new Rectangle(originalPos.X, originalPos.Y, DataTypes.CellSize, DataTypes.CellSize);
 
                 baseRect.X += offset.X;
                 baseRect.Y += offset.Y;

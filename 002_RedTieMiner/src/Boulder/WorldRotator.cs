@@ -48,10 +48,10 @@ namespace Boulder
 
         public override void Activate(Utils.Input.PressOrRelease pressOrRelease)
         {
-            Status ancientStatus = status;
+            Status previousStatus = status;
             base.Activate(pressOrRelease);
 
-            if(ancientStatus != Status.Aiming && status == Status.Aiming)
+            if(previousStatus != Status.Aiming && status == Status.Aiming)
             {
                 if (Vector2.Distance(Statics.mainChar.PosLevel.PointToVec2(), Level.Instance.StartCell.RealPosInLevel.PointToVec2())
                     <= (int)(StartShopPos.StartPos.Size.X * 0.5f) + 2)
